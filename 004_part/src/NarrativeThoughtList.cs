@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class NarrativeThoughtList : ScriptableObject {
+
+	public RobotThoughts.NarrativeThought[] thoughts;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlanetChildObject : MonoBehaviour 
+{
+    public virtual void InternalUpdate(float deltaTime)
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class RotateObject : MonoBehaviour
+{
+    public Vector3 rotationAmount;
+
+    private void Update()
+    {
+        transform.Rotate(rotationAmount);
+    }
+}
