@@ -66,7 +66,7 @@ namespace UnityEtx
         {
             if (name == "Description")
             {
-                Description = reader.Value;
+                Description = reader.ReadString();
             }
             else if (name == "PartB")
             {

@@ -35,7 +35,7 @@ namespace UnityEtx
             // "Description" is the only element
             if (name == "Description")
             {
-                this.Description = reader.Value;
+                this.Description = reader.ReadString();
             }
             return true;
         }
