@@ -484,7 +484,7 @@ public class ConflictManager : MonoBehaviour
 				waitForChallenge = false;
 			}
 		}
-		else if(SettingsManager.difficulty == SettingsManager.Difficulty.Casual)
+		else if(SettingsManager.difficulty == SettingsManager.Difficulty.Basic)
 		{
 			conflictProgress += wasSuccess ? 0.2f : -0.2f;
 			waitForChallenge = false;
@@ -589,7 +589,7 @@ public class ConflictManager : MonoBehaviour
 			challengeLength = Mathf.Clamp(challengeLength, 2, 4);
 		}
 		ChallengeButtons[] newChallenge = new ChallengeButtons[challengeLength];
-		var maximumButtons = SettingsManager.difficulty.CompareTo(SettingsManager.Difficulty.Casual) > 0 ? 
+		var maximumButtons = SettingsManager.difficulty.CompareTo(SettingsManager.Difficulty.Basic) > 0 ? 
 			8 : 4;
 		for(int i = 0; i < challengeLength; i++)
 		{
@@ -867,7 +867,7 @@ public class ConflictManager : MonoBehaviour
 		}
 		foreach(NarrativeThoughtList n in interaction.dialog)
 		{
-			if(n.thoughts[0].speaker == RobotThoughts.Speaker.Robot)
+			if(n.thoughts[0].speaker == RobotThoughts.DialogSpeaker.Player)
 			{
 				conflictProgress = 0f;
 			}

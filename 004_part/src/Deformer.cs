@@ -29,7 +29,7 @@ public class Deformer : MonoBehaviour
 		// Set them all based on chance
 		float chance = Random.value;
 
-		if (style == TerrainDeformation.TerrainStyle.Default)
+		if (style == TerrainDeformation.TerrainStyle.Average)
 		{
 			// varied landscape
 			

@@ -48,7 +48,7 @@ public class DroneLazer : MonoBehaviour
             else
             {
                 AudioManager.Instance.lazerExplosion.Play(transform.position);
-                ParticleManager.Instance.PlayLazerExplosion(transform);
+                ParticleManager.Instance.PlayLazerExplosion(transform, false);
 
                 WalkControl.Instance.TriggerBlink();
             }

@@ -26,7 +26,7 @@ public class EyeLazerBlast: MonoBehaviour
         Debug.Log("Lazer collided with " + collision.gameObject.name);
 
         collision.gameObject.SendMessage("LazerHit", gameObject, SendMessageOptions.DontRequireReceiver);
-        ParticleManager.Instance.PlayLazerExplosion(t);
+        ParticleManager.Instance.PlayLazerExplosion(t, false);
 		
 		gameObject.SetActive (false);
     }

@@ -238,14 +238,14 @@ public class Monster : MonoBehaviour {
 
             GameObject headPivot = new GameObject("HeadPivot");
             headPivot.transform.parent = head.transform;
-            headPivot.transform.ZeroOutTransform();
+            SystemManager.ZeroOutTransform(headPivot.transform);
 
             headRotator = new GameObject("HeadRotator");
             headRotator.transform.parent = headPivot.transform;
-            headRotator.transform.ZeroOutTransform();
+            SystemManager.ZeroOutTransform(headRotator.transform);
 
             head2.transform.parent = headRotator.transform;
-            head2.transform.ZeroOutTransform();
+            SystemManager.ZeroOutTransform(head2.transform);
             head2.transform.localRotation = Quaternion.Euler(0, 0, 180);
             head2.AddComponent<BoxCollider>();
 

@@ -403,7 +403,7 @@ public class PlanetoidSetup : MonoBehaviour
 
 		float distFromSun = Vector3.Distance(transform.position, Vector3.zero);
 		if (td.terrainStyle == TerrainDeformation.TerrainStyle.Mountainous
-			|| td.terrainStyle == TerrainDeformation.TerrainStyle.Temperate
+			|| td.terrainStyle == TerrainDeformation.TerrainStyle.Average
 			|| td.terrainStyle == TerrainDeformation.TerrainStyle.FreshWater)
 		{
 			float iceDist = 700f;

@@ -721,7 +721,7 @@ public class SteadyCam : MonoBehaviour
 
     IEnumerator PointToNearestTarget()
     {
-        if (SystemManager.Instance.systemType != SystemManager.SystemType.GalacticCore)
+        if (SystemManager.Instance.systemType != SystemManager.WarpType.SystemX)
         {
             WorldSpaceUIManager.Instance.scanWave.Play();
             AudioManager.Instance.PlayScan();

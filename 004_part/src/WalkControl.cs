@@ -48,6 +48,7 @@ public class WalkControl : MonoBehaviour
         boosting,
         sleeping,
         looking,
+        defeated,
     };
 
     bool stabilize;

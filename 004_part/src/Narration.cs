@@ -1,0 +1,4 @@
+// The story's namespace (PlanetContext uses it); none of its members are called yet.
+namespace Narration
+{
+}

@@ -1,0 +1,239 @@
+using System.IO;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The rules the game's managers carry, run on the engine stand-in's frame loop
+[Collection("Game")]
+public class GameRulesTests : System.IDisposable
+{
+    public GameRulesTests()
+    {
+        Engine.Reset();
+        Engine.DataPath = Path.Combine(Path.GetTempPath(), "game-a-tests", Path.GetRandomFileName());
+        PlatformManager.currentPlatform = PlatformManager.Platform.PC;
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        if (Directory.Exists(Engine.DataPath))
+        {
+            Directory.Delete(Engine.DataPath, true);
+        }
+    }
+
+    static T Add<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    // a button picture as a scene holds it: its fields are set before it wakes
+    static Image ButtonPicture(PlatformManager.GenericButtonType buttonType, PlatformManager.GenericButtonType keyboardVariant)
+    {
+        GameObject picture = new GameObject("Button");
+        picture.SetActive(false);
+        Image image = picture.AddComponent<Image>();
+        PlatformButtonSwitcher switcher = picture.AddComponent<PlatformButtonSwitcher>();
+        switcher.buttonType = buttonType;
+        switcher.useKeyboardVariant = true;
+        switcher.keyboardVariant = keyboardVariant;
+        picture.SetActive(true);
+        return image;
+    }
+
+    static PlatformManager.ButtonSprites NewButtonSet()
+    {
+        PlatformManager.ButtonSprites set = new PlatformManager.ButtonSprites();
+        set.buttons = new Sprite[12];
+        set.challenges = new Sprite[8];
+        for (int i = 0; i < set.buttons.Length; i++)
+        {
+            set.buttons[i] = Sprite.Create(null, new Rect(), Vector2.zero);
+        }
+        return set;
+    }
+
+    // the managers a game scene holds, in the order their Awakes need
+    static void BootGame()
+    {
+        PlatformManager platform = Add<PlatformManager>();
+        platform.platformSprites = new PlatformManager.ButtonSprites[] { NewButtonSet(), NewButtonSet(), NewButtonSet() };
+        Add<SteamController>();
+        Add<SaveGameManager>();
+        Add<StatsManager>();
+        Add<MilestoneManager>();
+        Engine.Frame();
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ALaunchNeedsLaunchFuelAndBurnsIt()
+    {
+        ResourceManager fuel = Add<ResourceManager>();
+        Engine.Frame();
+
+        Assert.False(fuel.SufficientFuel(false));
+        fuel.AddFuel(fuel.launchFuel - 0.1f);
+        Assert.False(fuel.SufficientFuel(false));
+        fuel.AddFuel(0.1f);
+        Assert.True(fuel.SufficientFuel(true));
+        fuel.UseLaunchFuel();
+        Assert.False(fuel.SufficientFuel(false));
+    }
+
+    [Fact]
+    public void AddedFuelStopsAtAFullTankAndLandingHomeRefillsIt()
+    {
+        ResourceManager fuel = Add<ResourceManager>();
+        Engine.Frame();
+
+        fuel.AddFuel(9);
+        fuel.AddFuel(9);
+        Assert.Equal(1f, fuel.GetFuelLevel());
+        fuel.UseLaunchFuel();
+        Assert.Equal((fuel.maxFuel - fuel.launchFuel) / fuel.maxFuel, fuel.GetFuelLevel(), 4);
+        fuel.AutoFillFuel();
+        Assert.Equal(1f, fuel.GetFuelLevel());
+    }
+
+    [Fact]
+    public void StandingOnAFactoryRechargerAddsAUnitOfFuelASecond()
+    {
+        ResourceManager fuel = Add<ResourceManager>();
+        Add<AudioManager>().chargePlatform = ScriptableObject.CreateInstance<MObject>();
+        Engine.Layers[8] = "Player";
+
+        GameObject pad = new GameObject("Recharger");
+        pad.SetActive(false);
+        pad.AddComponent<BoxCollider>();
+        pad.AddComponent<Rigidbody>().isKinematic = true;
+        EnemyFactoryProp recharger = pad.AddComponent<EnemyFactoryProp>();
+        recharger.recharger = true;
+        recharger.destroyOnContact = false;
+        recharger.chargeGlow = Add<ParticleSystem>();
+        pad.SetActive(true);
+
+        GameObject foot = new GameObject("Foot");
+        foot.layer = 8;
+        foot.transform.position = new Vector3(0f, 0.9f, 0f);
+        foot.AddComponent<BoxCollider>();
+        foot.AddComponent<Rigidbody>().useGravity = false;
+
+        Engine.Run(60);
+        Assert.Equal(Time.time / fuel.maxFuel, fuel.GetFuelLevel(), 2);
+        Assert.True(recharger.chargeGlow.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AStormCloudLeechesFuelByTheSecondDownToEmpty()
+    {
+        ResourceManager fuel = Add<ResourceManager>();
+        Engine.Frame();
+        fuel.AutoFillFuel();
+
+        float seconds = 0;
+        for (int i = 0; i < 30; i++)
+        {
+            Engine.Frame();
+            fuel.LeechFuel();
+            seconds += Time.deltaTime;
+        }
+        Assert.Equal((fuel.maxFuel - seconds * fuel.leechRate) / fuel.maxFuel, fuel.GetFuelLevel(), 4);
+
+        while (seconds < fuel.maxFuel / fuel.leechRate + 1f)
+        {
+            Engine.Frame();
+            fuel.LeechFuel();
+            seconds += Time.deltaTime;
+        }
+        Assert.Equal(0f, fuel.GetFuelLevel());
+        Assert.False(fuel.SufficientFuel(false));
+    }
+
+    [Fact]
+    public void StatsCountIntoTheSaveFileAndSteamCloudAndLastIntoTheNextSession()
+    {
+        BootGame();
+        StatsManager.Instance.IncrementStat(StatsManager.StatType.PlanetsVisited);
+        StatsManager.Instance.IncrementStat(StatsManager.StatType.PlanetsVisited);
+        StatsManager.Instance.IncrementStat(StatsManager.StatType.TreesDestroyed);
+        StatsManager.Instance.SaveStats();
+
+        string saveFile = PlatformManager.Instance.GetPlatformSpecificSaveLocation() + "/SaveData.txt";
+        Assert.Contains("PlanetsVisited:2", File.ReadAllLines(saveFile));
+        Assert.Contains("TreesDestroyed:1|", SteamController.Instance.LoadFromSteamCloud("savedata.txt"));
+
+        Engine.Reset();
+        BootGame();
+        StatsManager.Instance.IncrementStat(StatsManager.StatType.PlanetsVisited);
+        Assert.Equal(3, SaveGameManager.Instance.GetSaveDataInt("PlanetsVisited"));
+    }
+
+    [Fact]
+    public void MilestonesUnlockSteamAchievementsOrCountSteamStats()
+    {
+        BootGame();
+        MilestoneManager.Instance.UpdateMilestone(MilestoneManager.MilestoneType.M_SunDive);
+        MilestoneManager.Instance.UpdateMilestone(MilestoneManager.MilestoneType.M_PlanetVisited, true);
+        MilestoneManager.Instance.UpdateMilestone(MilestoneManager.MilestoneType.M_PlanetVisited, true);
+
+        bool achieved;
+        SteamUserStats.GetAchievement("M_SunDive", out achieved);
+        Assert.True(achieved);
+        SteamUserStats.GetAchievement("M_MoonDestroyed", out achieved);
+        Assert.False(achieved);
+        int visits;
+        SteamUserStats.GetStat("M_PlanetVisited", out visits);
+        Assert.Equal(2, visits);
+    }
+
+    [Fact]
+    public void ShownTextComesFromTheShippedTableAndAMissingTagShowsAsItself()
+    {
+        Assert.StartsWith("This transmission is in code.\\n", Localization.GetString("note_decoder"));
+        Assert.Equal("Basic", Localization.GetString("difficulty_basic"));
+        Assert.Equal("difficulty_not_in_table", Localization.GetString("difficulty_not_in_table"));
+
+        Assert.Equal("Decode cafe noel", Localization.RemoveDiacritics("Decode caf\u00e9 no\u00ebl"));
+    }
+
+    [Fact]
+    public void SaveFilesGoInThePlatformsSaveFolderMadeWhenMissing()
+    {
+        if (Directory.Exists(Application.persistentDataPath))
+        {
+            Directory.Delete(Application.persistentDataPath, true);
+        }
+        BootGame();
+        SaveGameManager.Instance.SetSaveDataBool(SaveGameManager.SaveData.TutorialComplete, true);
+        SaveGameManager.Instance.UpdateSaveFile();
+
+        Assert.Equal(new[] { "TutorialComplete:1" }, File.ReadAllLines(Path.Combine(Application.persistentDataPath, "SaveData.txt")));
+    }
+
+    [Fact]
+    public void ButtonPicturesAreThePlatformsAndTheKeyboardVariantWithoutAPad()
+    {
+        PlatformManager.currentPlatform = PlatformManager.Platform.PS4;
+        BootGame();
+        PlatformManager.ButtonSprites ps4 = PlatformManager.Instance.platformSprites[(int)PlatformManager.Platform.PS4];
+        Image launch = ButtonPicture(PlatformManager.GenericButtonType.R2, PlatformManager.GenericButtonType.Left);
+        Engine.Run(2);
+
+        Assert.Same(ps4.buttons[(int)PlatformManager.GenericButtonType.R2], launch.sprite);
+        Assert.Same(ps4.challenges, PlatformManager.Instance.masterSprites);
+        Assert.Null(PlatformManager.Instance.GetPlatformSpecificButton(PlatformManager.GenericButtonType.nullButton));
+
+        Engine.Reset();
+        PlatformManager.currentPlatform = PlatformManager.Platform.PC;
+        BootGame();
+        Image keyed = ButtonPicture(PlatformManager.GenericButtonType.Cross, PlatformManager.GenericButtonType.Left);
+        Engine.Run(2);
+
+        Assert.True(PlatformManager.Instance.keyboardOnly);
+        Assert.Same(PlatformManager.Instance.platformSprites[0].buttons[(int)PlatformManager.GenericButtonType.Left], keyed.sprite);
+    }
+}
