@@ -146,7 +146,7 @@ public class Decoder : MonoBehaviour
                 }
             }
 
-            if (!codesAvailable)
+            if (!codesAvailable && !lockedSets[i])
             {
                 lockedSets[i] = true;
                 softLocks[i] = true;

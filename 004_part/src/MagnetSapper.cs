@@ -57,6 +57,7 @@ public class MagnetSapper : MonoBehaviour
             return;
         }
         attached = false;
+        GetComponent<Collider>().enabled = false; // falling away, it must not stick again
         WalkControl.Instance.stepImpedence -= impedence;
         transform.parent = null;
         StartCoroutine(FallAway((transform.position - WalkControl.Instance.hips.transform.position).normalized));

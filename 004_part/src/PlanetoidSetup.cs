@@ -703,10 +703,11 @@ public class PlanetoidSetup : MonoBehaviour
 
 		EnemyHomeworld eh = GetComponent<EnemyHomeworld>();
 
-		Monster monster = GetComponentInChildren<Monster>();
+		Monster monster = GetComponentInChildren<Monster>(true);
 		if (monster != null && !eh)
 		{
 			monster.gameObject.SetActive(bossPlanet);
+			if (bossPlanet) monster.MoveToFarSideOfPlanet();
 		}
 		visitedCount++;
 		if (eh)

@@ -115,6 +115,7 @@ public class SteadyCam : MonoBehaviour
                         StoryManager.Instance.UnlockBackIssue(archive.issueNumber);
                     }
                     tempPause = true;
+                    CollectionManager.Instance.newCollectionAwarded = CollectionManager.CollectionType.None;
                 }
                 else if (CollectionManager.Instance.newCollectionAwarded == CollectionManager.CollectionType.Part)
                 {
@@ -721,7 +722,7 @@ public class SteadyCam : MonoBehaviour
 
     IEnumerator PointToNearestTarget()
     {
-        if (SystemManager.Instance.systemType != SystemManager.WarpType.SystemX)
+        if (SystemManager.Instance.systemType == SystemManager.WarpType.SystemX)
         {
             WorldSpaceUIManager.Instance.scanWave.Play();
             AudioManager.Instance.PlayScan();

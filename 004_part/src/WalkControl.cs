@@ -1688,6 +1688,7 @@ public class WalkControl : MonoBehaviour
         readyToWalk = false;
         landedPlanet = newPlanet;
         PlanetoidSetup localPlanetSetup = newPlanet.GetComponent<PlanetoidSetup>();
+        MusicManager.Instance.StartNewTrack(localPlanetSetup.musicTrack);
         GetComponent<PlayerColour>().TintHighlightForPlanet(localPlanetSetup.planetColour);
         GetComponent<PlayerColour>().TintShadowForPlanet(localPlanetSetup.shadowColour);
         float impactModifier = (boostPower + extraBoost) / boostMax;

@@ -1,0 +1,233 @@
+using System;
+using System.IO;
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Warps, the secret system, the enemy homeworld and the ending, from the game's start on scripted controller input.
+// The physics only detects: where the robot would fly or step, its parts are set there and the game's triggers and
+// collisions take it from that point.
+[Collection("Game")]
+public class WarpTests : IDisposable
+{
+    public WarpTests()
+    {
+        Engine.Reset();
+        Engine.DataPath = Path.Combine(Path.GetTempPath(), "warp-tests", Path.GetRandomFileName());
+        WalkControl.player = null;
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        if (Directory.Exists(Engine.DataPath))
+        {
+            Directory.Delete(Engine.DataPath, true);
+        }
+    }
+
+    static void Run(string commands)
+    {
+        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
+    }
+
+    static void Until(Func<bool> done, int frames, string each = "wait 1")
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            Run(each);
+        }
+        Assert.True(done());
+    }
+
+    // A returning game with this save, from the title screen to the robot ready on the first planet
+    static void StartGame(params string[] save)
+    {
+        Directory.CreateDirectory(Engine.DataPath);
+        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save.Concat(new[] { "uiScale:100", "ReturnGame:1", "TutorialComplete:1" }));
+        GameStart.Begin();
+        Run("wait 1");
+        TitleScreen title = Object.FindObjectOfType<TitleScreen>();
+        Until(() => title.waitScreen.alpha == 0f, 1000);
+        Run("wait 1; press Cross; wait 200");
+        Until(() => !SystemManager.isInit && WalkControl.Instance.readyToWalk, 2000);
+    }
+
+    static bool Achieved(string milestone)
+    {
+        bool achieved;
+        SteamUserStats.GetAchievement(milestone, out achieved);
+        return achieved;
+    }
+
+    static void PlaceRobot(Vector3 at)
+    {
+        Vector3 d = at - WalkControl.Instance.hips.transform.position;
+        foreach (Rigidbody rb in WalkControl.Instance.GetComponentsInChildren<Rigidbody>())
+        {
+            rb.transform.position += d;
+            rb.velocity = Vector3.zero;
+        }
+    }
+
+    // The robot's hips come down on a prop
+    static void Stomp(EnemyFactoryProp prop)
+    {
+        WalkControl.Instance.hips.transform.position = prop.transform.position;
+        WalkControl.Instance.hips.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        Run("wait 3");
+        Assert.True(prop.IsDestroyed());
+    }
+
+    // Once the robot has said its piece (Cross), R2 held launches it off its planet
+    static void Launch()
+    {
+        Until(() => !RobotThoughts.waitForDialog, 600, "press Cross; wait 2");
+        Run("axis R2 1");
+        Until(() => WalkControl.Instance.landedPlanet == null, 600);
+        Run("wait 60; axis R2 0; wait 1");
+    }
+
+    // Flown into a wormhole: the warp runs until its exit
+    static void Warp(Wormhole wormhole)
+    {
+        PlaceRobot(wormhole.transform.position);
+        Run("wait 2");
+        Assert.True(SystemManager.isWarping);
+        Until(() => !SystemManager.isWarping, 6000);
+    }
+
+    static Wormhole[] Wormholes(bool toEnemySystem)
+    {
+        return Object.FindObjectsOfType<Wormhole>().Where(w => w.toEnemySystem == toEnemySystem).ToArray();
+    }
+
+    [Fact]
+    public void WormholeWarpsToANewSystemOfPlanetsByChapterAndSaves()
+    {
+        StartGame("FirstSystemCompleted:1", "StorySegmentsCollected:2");
+        SystemManager system = SystemManager.Instance;
+        PlanetoidSetup home = system.initPlanet;
+        Color oldSun = system.sun.GetComponent<Renderer>().material.GetColor("_Color");
+        Launch();
+        PlaceRobot(Wormholes(false).Single().transform.position);
+        Run("wait 2");
+        Assert.True(SystemManager.isWarping);
+        Until(() => system.warpCamera.enabled && system.warpScreenText.text != "", 300);
+        Assert.Equal(Localization.GetString("warp_title_0"), system.warpScreenText.text);
+        Until(() => !SystemManager.isWarping, 6000);
+
+        Assert.True(home == null);
+        PlanetoidSetup[] planets = Object.FindObjectsOfType<PlanetoidSetup>();
+        Assert.Equal(4, planets.Length); // two chapters available: two more planets
+        Assert.Single(planets, p => p.bossPlanet);
+        Assert.All(planets, p => Assert.NotNull(p.GetComponentInChildren<UnityEngine.UI.Text>(true)));
+        Assert.InRange(system.sun.transform.localScale.x, 300f, 500f);
+        Assert.NotEqual(oldSun, system.sun.GetComponent<Renderer>().material.GetColor("_Color"));
+        Assert.Single(Wormholes(true));
+        Assert.Single(Wormholes(false));
+        Assert.Equal(AsteroidGenerator.Instance.asteroidCount + AsteroidGenerator.Instance.cometCount, AsteroidGenerator.Instance.transform.childCount);
+        Assert.True(AsteroidGenerator.Instance.stardust.isPlaying);
+        Assert.False(system.warpCamera.enabled);
+        Assert.Contains("SystemsVisited:1", File.ReadAllLines(Path.Combine(Engine.DataPath, "SaveData.txt")));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SecondWormholeLeadsToSystemXWhoseCloudsRepaintTheRobot()
+    {
+        StartGame();
+        Launch();
+        Warp(Wormholes(false).Single());
+        Assert.False(SystemManager.Instance.enemyHomeworldAvailable);
+        Warp(Wormholes(true).Single());
+
+        SystemManager system = SystemManager.Instance;
+        Assert.Equal(SystemManager.WarpType.SystemX, system.systemType);
+        Assert.False(system.sun.activeSelf);
+        Assert.Empty(Object.FindObjectsOfType<PlanetoidSetup>());
+        Assert.True(Achieved("M_SecretSystemReached"));
+        Color[] colours = system.systemX.GetComponent<SystemX>().cloudColours;
+        ColourCloud cloud = system.systemX.GetComponentsInChildren<ColourCloud>().Single(c => c.index == 1);
+        Assert.Equal(colours[1], cloud.GetComponentInChildren<Renderer>().material.GetColor("_Color"));
+        PlaceRobot(cloud.transform.position);
+        Run("wait 3");
+        Assert.All(WalkControl.Instance.GetComponent<PlayerColour>().materials, m => Assert.Equal(colours[1], m.GetColor("_Color")));
+        Assert.Equal(1, SaveGameManager.Instance.GetSaveDataInt(SaveGameManager.SaveData.SavedColourIndex));
+    }
+
+    [Fact]
+    public void AfterThreeClonesTheEnemyHomeworldFallsAndTheCreditsReturnToTheTitle()
+    {
+        StartGame("FirstSystemCompleted:1", "ClonesDefeated:3");
+        Assert.True(SystemManager.Instance.enemyHomeworldAvailable);
+        Launch();
+        Warp(Wormholes(false).Single());
+        Warp(Wormholes(true).Single());
+
+        EnemyHomeworld world = SystemManager.Instance.enemyHomeworld;
+        Assert.Equal(SystemManager.WarpType.EnemySystem, SystemManager.Instance.systemType);
+        Assert.True(world.gameObject.activeInHierarchy);
+        Assert.False(SunControl.Instance.gameObject.activeSelf);
+        Assert.Equal(10, world.GetComponentsInChildren<Monster>(true).Count(m => m.docile));
+        EnemyFactoryProp[] targets = world.GetComponentsInChildren<EnemyFactoryProp>().Where(p => p.criticalHit).ToArray();
+        Assert.NotEmpty(targets);
+        Assert.Contains(world.GetComponentsInChildren<EnemyFactoryProp>(), p => !p.criticalHit);
+
+        // landed, a critical target stomped throws the robot back off the planet; back down, the rest fall at once
+        PlanetoidSetup planet = world.GetComponent<PlanetoidSetup>();
+        Vector3 up = Vector3.up * world.transform.localScale.x;
+        Vector3 over = world.transform.position + up * 0.6f;
+        PlaceRobot(over);
+        Until(() => WalkControl.Instance.readyToWalk && WalkControl.Instance.landedPlanet != null && !RobotThoughts.waitForDialog, 1200, "press Cross; wait 2");
+        Stomp(targets[0]);
+        Assert.Equal(1, world.criticalHits);
+        Assert.Null(WalkControl.Instance.landedPlanet);
+        PlaceRobot(over + up * 2f); // out of its atmosphere and back
+        Run("wait 10");
+        Until(() => !planet.exitCooldownActive, 600);
+        PlaceRobot(over);
+        Until(() => WalkControl.Instance.landedPlanet != null, 300);
+        foreach (EnemyFactoryProp target in targets.Skip(1))
+        {
+            Stomp(target);
+        }
+        Assert.All(targets, t => Assert.True(t.IsDestroyed()));
+        Assert.Equal(targets.Length, world.criticalHits);
+        Until(() => EndGameManager.endCredits, 2000, "press Cross; wait 1");
+        Until(() => Achieved("M_EnemyFactoryDestroyed"), 2000);
+        Until(() => SceneManager.GetActiveScene().name == "TitleScreen", 6000);
+    }
+
+    [Fact]
+    public void FinalChoiceToSelfDestructRollsTheCreditsAndReturnsToTheTitle()
+    {
+        StartGame("FirstSystemCompleted:1", "StorySegmentsCollected:9", "ArchiveUnlocked0:1", "ArchiveUnlocked1:1", "ArchiveUnlocked2:1",
+            "ArchiveUnlocked3:1", "ArchiveUnlocked4:1", "ArchiveUnlocked5:1", "ArchiveUnlocked6:1", "ArchiveUnlocked7:1", "ArchiveUnlocked8:1");
+        // all chapters unlocked: a monster defeated now makes the robot muse on its life (ConflictManager's last branch)
+        Until(() => !RobotThoughts.waitForDialog, 600, "press Cross; wait 2");
+        RobotThoughts.Instance.PlayLifeChoices();
+        Assert.True(RobotThoughts.waitForDialog);
+        Until(() => !RobotThoughts.waitForDialog, 600, "press Cross; wait 2");
+        EndGameManager end = EndGameManager.Instance;
+        Until(() => end.choicesUI.isEnabled, 200);
+        Run("wait 60");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(Achieved("M_LifeChoice"));
+
+        Run("press Circle; wait 60");
+        Assert.False(end.choicesUI.isEnabled);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(Achieved("M_LifeChoice"));
+        Until(() => EndGameManager.endCredits, 1200, "press Cross; wait 1");
+        Until(() => end.credits[0].alpha == 1f, 2000);
+        Assert.True(SteadyCam.Instance.GetComponent<DeathCamera>().enabled);
+        Assert.All(WalkControl.Instance.selfDestructJointSets, s => Assert.All(s.joints, j => Assert.True(j == null)));
+        Until(() => end.credits.Last().alpha == 1f, 2000);
+        Until(() => SceneManager.GetActiveScene().name == "TitleScreen", 600, "press Cross; wait 1");
+        Assert.Empty(Engine.Exceptions);
+    }
+}
