@@ -10,16 +10,19 @@ using Xunit;
 [Collection("Game")]
 public class MenuTests : IDisposable
 {
+    readonly Rewired.Joystick pad;
+
     public MenuTests()
     {
         Engine.Reset();
         Engine.DataPath = Path.Combine(Path.GetTempPath(), "menu-tests", Path.GetRandomFileName());
         WalkControl.player = null;
-        Rewired.ReInput.ConnectJoystick("Pad");
+        pad = Rewired.ReInput.ConnectJoystick("Pad");
     }
 
     public void Dispose()
     {
+        Rewired.ReInput.DisconnectJoystick(pad);
         Engine.Reset();
         if (Directory.Exists(Engine.DataPath))
         {
