@@ -9,31 +9,11 @@ using Xunit;
 
 // Issue 7 jobs 5-8 from the game's start: hero opportunities, collectibles, monster combat, the sun
 [Collection("Game")]
-public class HeroTests : IDisposable
+public class HeroTests : GameTest
 {
     public HeroTests()
     {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "hero-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
         SystemManager.quickLoad = true; // a fresh launch: the game clears it after its first load
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath)) Directory.Delete(Engine.DataPath, true);
-    }
-
-    static void Run(string commands)
-    {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
-    }
-
-    static void Until(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++) Engine.Frame();
-        Assert.True(done());
     }
 
     // A returning game, landed on the first planet and ready to walk

@@ -8,40 +8,19 @@ using Xunit;
 // Issue 8 jobs 1-5: the pause menu and the menus under it, and the robot's dialog, run from the game's start on
 // scripted controller input
 [Collection("Game")]
-public class MenuTests : IDisposable
+public class MenuTests : GameTest
 {
     readonly Rewired.Joystick pad;
 
     public MenuTests()
     {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "menu-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
         pad = Rewired.ReInput.ConnectJoystick("Pad");
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Rewired.ReInput.DisconnectJoystick(pad);
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
-    }
-
-    static void Run(string commands)
-    {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
-    }
-
-    static void Until(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.Frame();
-        }
-        Assert.True(done());
+        base.Dispose();
     }
 
     // Title screen, Cross, the main game scene with this save, until the robot is ready

@@ -7,38 +7,8 @@ using Xunit;
 
 // The game run through its start, from the title screen, with scripted controller commands
 [Collection("Game")]
-public class StartTests : IDisposable
+public class StartTests : GameTest
 {
-    public StartTests()
-    {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "start-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
-    }
-
-    static void Run(string commands)
-    {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
-    }
-
-    static void Until(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.Frame();
-        }
-        Assert.True(done());
-    }
-
     // The title screen up, its wait screen faded out
     static TitleScreen TitleReady()
     {

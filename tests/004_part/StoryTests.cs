@@ -8,38 +8,8 @@ using Xunit;
 
 // Issue 8, jobs 6-10: the tutorial and notes, the scan, photo mode, lasting progress and the music, run from the start
 [Collection("Game")]
-public class StoryTests : IDisposable
+public class StoryTests : GameTest
 {
-    public StoryTests()
-    {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "story-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
-    }
-
-    static void Run(string commands)
-    {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
-    }
-
-    static void Until(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.Frame();
-        }
-        Assert.True(done());
-    }
-
     // The title screen, then Cross into the main game scene with this save, until the game is ready to play
     static void StartGame(params string[] save)
     {
