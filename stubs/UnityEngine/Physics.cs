@@ -109,8 +109,8 @@ namespace UnityEngine
                 Vector3 a = accel + (useGravity ? Physics.gravity : Vector3.zero);
                 velocity = (velocity + a * dt) * (1f / (1f + drag * dt));
                 angularVelocity = (angularVelocity + angAccel * dt) * (1f / (1f + angularDrag * dt));
-                velocity = Freeze(velocity, 1);
-                angularVelocity = Vector3.ClampMagnitude(Freeze(angularVelocity, 8), maxAngularVelocity);
+                velocity = Freeze(velocity, 0);
+                angularVelocity = Vector3.ClampMagnitude(Freeze(angularVelocity, 3), maxAngularVelocity);
                 if (moveTo) transform.position = target; else transform.position += velocity * dt;
                 if (angularVelocity.sqrMagnitude > 1e-12f)
                     transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;

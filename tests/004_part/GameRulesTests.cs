@@ -128,26 +128,15 @@ public class GameRulesTests : System.IDisposable
     }
 
     [Fact]
-    public void AStormCloudLeechesFuelByTheSecondDownToEmpty()
+    public void AStormCloudLeechesFuelDownToEmptyAndNoFurther()
     {
         ResourceManager fuel = Add<ResourceManager>();
         Engine.Frame();
         fuel.AutoFillFuel();
-
-        float seconds = 0;
-        for (int i = 0; i < 30; i++)
+        for (float seconds = 0f; seconds < fuel.maxFuel / fuel.leechRate + 1f; seconds += Time.deltaTime)
         {
             Engine.Frame();
             fuel.LeechFuel();
-            seconds += Time.deltaTime;
-        }
-        Assert.Equal((fuel.maxFuel - seconds * fuel.leechRate) / fuel.maxFuel, fuel.GetFuelLevel(), 4);
-
-        while (seconds < fuel.maxFuel / fuel.leechRate + 1f)
-        {
-            Engine.Frame();
-            fuel.LeechFuel();
-            seconds += Time.deltaTime;
         }
         Assert.Equal(0f, fuel.GetFuelLevel());
         Assert.False(fuel.SufficientFuel(false));

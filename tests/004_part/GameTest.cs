@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +13,7 @@ public abstract class GameTest : IDisposable
         Engine.Reset();
         Engine.DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         WalkControl.player = null;
+        shape = null;
     }
 
     public virtual void Dispose()
@@ -35,5 +37,27 @@ public abstract class GameTest : IDisposable
             Engine.Frame();
         }
         Assert.True(done());
+    }
+
+    static Vector3[] shape;
+    static Vector3 shapeUp;
+
+    // Moves the robot, upright to `up`, with its hips at the point and at rest: the parts at their places around the
+    // hips as they stood at the first call (no joints hold them together in flight here)
+    protected static void Put(Vector3 at, Vector3 up)
+    {
+        Rigidbody[] parts = WalkControl.Instance.GetComponentsInChildren<Rigidbody>();
+        Vector3 hips = WalkControl.Instance.hips.transform.position;
+        if (shape == null)
+        {
+            shape = parts.Select(rb => rb.position - hips).ToArray();
+            shapeUp = -WalkControl.Instance.gravDir;
+        }
+        Quaternion q = Quaternion.FromToRotation(shapeUp, up);
+        for (int i = 0; i < parts.Length; i++)
+        {
+            parts[i].transform.position = at + q * shape[i];
+            parts[i].velocity = Vector3.zero;
+        }
     }
 }

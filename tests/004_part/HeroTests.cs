@@ -29,9 +29,7 @@ public class HeroTests : GameTest
         Until(() => SceneManager.GetActiveScene().name == "MainGameScene", 400);
         Until(() => !SystemManager.isInit && WalkControl.Instance.readyToWalk, 2000);
         Talk();
-        shape = null;
-        shapeUp = -WalkControl.Instance.gravDir;
-        Put(WalkControl.Instance.hips.transform.position, shapeUp);
+        Put(WalkControl.Instance.hips.transform.position, -WalkControl.Instance.gravDir);
     }
 
     // Cross through the robot's thoughts and full-stop notes until it is free again
@@ -67,20 +65,6 @@ public class HeroTests : GameTest
         return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
     }
 
-    static Vector3[] shape;
-    static Vector3 shapeUp;
-
-    // Moves the robot, upright to `up`, with its hips at the point: the parts at their places around the hips as it
-    // first stood (no joints hold them together in flight here)
-    static void Put(Vector3 at, Vector3 up)
-    {
-        Rigidbody[] parts = WalkControl.Instance.GetComponentsInChildren<Rigidbody>();
-        Vector3 hips = WalkControl.Instance.hips.transform.position;
-        if (shape == null) shape = parts.Select(rb => rb.position - hips).ToArray();
-        Quaternion q = Quaternion.FromToRotation(shapeUp, up);
-        for (int i = 0; i < parts.Length; i++) parts[i].transform.position = at + q * shape[i];
-    }
-
     // Flown down onto the planet (near, so that it shows its props, then into its atmosphere, as the stick would steer
     // the robot) until the robot can walk
     static PlanetoidSetup LandOn(int index)
@@ -100,7 +84,7 @@ public class HeroTests : GameTest
     }
 
     // Job 8: the robot flying into the sun is flung out (M_SunDive); a comet reaching the sun burns up
-    [Fact(Skip = "Rigidbody.Freeze in stubs/UnityEngine/Physics.cs shifts the constraint bits wrongly (FreezeRotation clears z velocity); fixing it needs the other game tests re-tuned")]
+    [Fact]
     public void TheSunFlingsTheRobotOutAndBurnsUpComets()
     {
         Warped();
@@ -131,16 +115,18 @@ public class HeroTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The monster comes up to the robot, turned about its planet as its walk would bring it (no joints carry its body here)
+    // The monster comes up to the robot from beyond its sensor, turned about its planet as its walk would bring it (no
+    // joints carry its body here)
     static void Approach(Monster monster)
     {
         Transform hips = WalkControl.Instance.hips.transform, body = monster.transform.Find("UpperBody");
         Vector3 c = monster.homePlanet.transform.position;
-        foreach (float distance in new[] { 14f, 5f })
+        foreach (float distance in new[] { 30f, 5f })
         {
             Quaternion q = Quaternion.FromToRotation(body.position - c, hips.position + hips.forward * distance - c);
             monster.transform.position = c + q * (monster.transform.position - c);
             monster.transform.rotation = q * monster.transform.rotation;
+            monster.gravDir = q * monster.gravDir;
             Run("wait 2");
         }
     }
@@ -241,14 +227,14 @@ public class HeroTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The opportunity moved up to the robot until the robot is inside its trigger (but clear of its solid core)
+    // The opportunity moved up to the robot until the robot is just inside its trigger (so clear of its solid core)
     static void Beside(HeroOpportunity opportunity)
     {
         Transform hips = WalkControl.Instance.hips.transform;
         float scale = opportunity.transform.lossyScale.x;
         SphereCollider[] spheres = opportunity.GetComponents<SphereCollider>();
         float reach = spheres.First(c => c.isTrigger).radius * scale, core = spheres.Where(c => !c.isTrigger).Sum(c => c.radius) * scale;
-        for (float t = 0f; t < 3f; t += 0.05f)
+        for (float t = 3f; t > 0f; t -= 0.05f)
         {
             Vector3 at = hips.position + hips.forward * t;
             if (Physics.OverlapSphere(at, reach).Any(c => !c.isTrigger && c.GetComponentInParent<WalkControl>())

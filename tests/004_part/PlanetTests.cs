@@ -258,12 +258,41 @@ public class PlanetTests : IDisposable
         GameObject comet = UnityEngine.Object.Instantiate(AsteroidGenerator.Instance.cometPrefab, robot.hips.transform.position, Quaternion.identity);
         Engine.Frame();
         comet.transform.position = robot.hips.transform.position;
-        comet.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        comet.GetComponent<Rigidbody>().velocity = robot.hips.GetComponent<Rigidbody>().velocity;
         Engine.Run(3);
         Assert.True(comet == null);
         Assert.Equal(1f, ResourceManager.Instance.GetFuelLevel());
         Assert.Equal(1, Stat(StatsManager.StatType.CometsDestroyed));
         Assert.True(Achieved("M_CometDestroyed"));
+
+        // a storm cloud round the robot, hovering whole (nothing in the game puts one out: made here as its prefab would
+        // be) leeches the fuel while it holds the robot, and stops once the robot is clear of it
+        Assemble(robot.hips.transform.position, Vector3.up);
+        GameObject storm = new GameObject("StormCloud");
+        storm.SetActive(false);
+        storm.transform.position = robot.hips.transform.position;
+        storm.AddComponent<SphereCollider>().isTrigger = true;
+        storm.AddComponent<ScaleTransition>().targetScale = Vector3.one * 20f;
+        StormCloud cloud = storm.AddComponent<StormCloud>();
+        cloud.arc = new GameObject("Arc", typeof(LineRenderer)).transform;
+        cloud.arc.GetComponent<LineRenderer>().SetVertexCount(4);
+        cloud.cloudParticles = new GameObject("Cloud", typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>();
+        cloud.cloudParticles.GetComponent<Renderer>().sharedMaterial = new Material((Shader)null);
+        new GameObject("Flash", typeof(Light)).transform.SetParent(storm.transform);
+        storm.SetActive(true);
+        RunUntil(() => ResourceManager.Instance.GetFuelLevel() < 1f, 60);
+        float held = ResourceManager.Instance.GetFuelLevel(), seconds = 0f;
+        for (int i = 0; i < 30; i++)
+        {
+            Engine.Frame();
+            seconds += Time.deltaTime;
+        }
+        Assert.Equal(held - seconds * ResourceManager.Instance.leechRate / ResourceManager.Instance.maxFuel, ResourceManager.Instance.GetFuelLevel(), 3);
+        storm.transform.position += Vector3.one * 100f;
+        Engine.Run(2);
+        held = ResourceManager.Instance.GetFuelLevel();
+        Engine.Run(30);
+        Assert.Equal(held, ResourceManager.Instance.GetFuelLevel());
     }
 
     // a prop of the planet, or one made from the planet generator's prefab as the planet's setup makes it, put where

@@ -29,6 +29,7 @@ public class StoryTests : GameTest
         }
         Until(() => !SystemManager.isInit && WalkControl.Instance.readyToWalk, 1500);
         Talk(); // the robot's thoughts on waking
+        Put(WalkControl.Instance.hips.transform.position, -WalkControl.Instance.gravDir);
     }
 
     // the robot's word bubbles, each waiting for Cross
@@ -54,14 +55,10 @@ public class StoryTests : GameTest
         Assert.Null(WalkControl.Instance.landedPlanet);
     }
 
-    // the robot's parts carried to this point over the first planet's centre
+    // the robot, upright and at rest, carried to this point over the first planet's centre
     static void MoveRobot(Vector3 over)
     {
-        Vector3 by = SystemManager.Instance.initPlanet.transform.position + over - WalkControl.Instance.hips.transform.position;
-        foreach (Rigidbody part in WalkControl.Instance.GetComponentsInChildren<Rigidbody>())
-        {
-            part.transform.position += by;
-        }
+        Put(SystemManager.Instance.initPlanet.transform.position + over, over.normalized);
     }
 
     [Fact]
