@@ -6,22 +6,11 @@ using Xunit;
 
 // The rules the game's managers carry, run on the engine stand-in's frame loop
 [Collection("Game")]
-public class GameRulesTests : System.IDisposable
+public class GameRulesTests : GameTest
 {
     public GameRulesTests()
     {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "game-a-tests", Path.GetRandomFileName());
         PlatformManager.currentPlatform = PlatformManager.Platform.PC;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
     }
 
     static T Add<T>() where T : Component

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // What every test of the game does around the game's start: a fresh engine and save folder, and controller commands
@@ -30,13 +31,28 @@ public abstract class GameTest : IDisposable
         GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
     }
 
-    protected static void Until(Func<bool> done, int frames)
+    // Runs the command (a frame by default) until it is done
+    protected static void Until(Func<bool> done, int frames, string each = "wait 1")
     {
         for (int i = 0; i < frames && !done(); i++)
         {
-            Engine.Frame();
+            Run(each);
         }
         Assert.True(done());
+    }
+
+    // The title screen with this save in the platform's save folder, its wait screen faded out, then Cross into the
+    // main game scene
+    protected static void FromTitle(params string[] save)
+    {
+        Directory.CreateDirectory(Engine.DataPath);
+        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save);
+        GameStart.Begin();
+        Run("wait 1");
+        TitleScreen title = UnityEngine.Object.FindObjectOfType<TitleScreen>();
+        Until(() => title.waitScreen.alpha == 0f, 1000);
+        Run("wait 1; press Cross; wait 200");
+        Assert.Equal("MainGameScene", SceneManager.GetActiveScene().name);
     }
 
     static Vector3[] shape;

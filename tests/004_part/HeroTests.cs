@@ -1,9 +1,7 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,14 +17,7 @@ public class HeroTests : GameTest
     // A returning game, landed on the first planet and ready to walk
     static void Landed()
     {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), new[] { "ReturnGame:1", "TutorialComplete:1", "uiScale:100", "FirstSystemCompleted:1" });
-        GameStart.Begin();
-        Run("wait 1");
-        TitleScreen title = UnityEngine.Object.FindObjectOfType<TitleScreen>();
-        Until(() => title.waitScreen.alpha == 0f, 1000);
-        Run("wait 1; press Cross");
-        Until(() => SceneManager.GetActiveScene().name == "MainGameScene", 400);
+        FromTitle("ReturnGame:1", "TutorialComplete:1", "uiScale:100", "FirstSystemCompleted:1");
         Until(() => !SystemManager.isInit && WalkControl.Instance.readyToWalk, 2000);
         Talk();
         Put(WalkControl.Instance.hips.transform.position, -WalkControl.Instance.gravDir);

@@ -26,14 +26,7 @@ public class MenuTests : GameTest
     // Title screen, Cross, the main game scene with this save, until the robot is ready
     static void StartGame(params string[] save)
     {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save);
-        GameStart.Begin();
-        Run("wait 1");
-        TitleScreen title = UnityEngine.Object.FindObjectOfType<TitleScreen>();
-        Until(() => title.waitScreen.alpha == 0f, 1000);
-        Run("wait 1; press Cross; wait 200");
-        Assert.Equal("MainGameScene", SceneManager.GetActiveScene().name);
+        FromTitle(save);
         for (int i = 0; i < 2000 && (SystemManager.isInit || !WalkControl.Instance.readyToWalk); i++)
         {
             Run(StartGameManager.Instance.introScreen.alpha == 1f ? "press Cross; wait 1" : "wait 1");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Rewired;
 using Steamworks;
 using UnityEngine;
@@ -8,68 +6,18 @@ using Xunit;
 
 // Issue 7 jobs 1-4: the robot on a planet, from the game's start on scripted controller input
 [Collection("Game")]
-public class PlanetTests : IDisposable
+public class PlanetTests : GameTest
 {
     static Player Pad { get { return ReInput.players.GetPlayer(0); } }
-
-    public PlanetTests()
-    {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "planet-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
-    }
 
     // the game from the title screen, as a returning player (no UI scale screen, no story intro; the tutorial still
     // runs), until the robot stands on the first planet
     static WalkControl Boot()
     {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), new[] { "uiScale:100", "ReturnGame:1" });
-        GameStart.Begin();
-        Engine.Frame();
-        TitleScreen title = UnityEngine.Object.FindObjectOfType<TitleScreen>();
-        RunUntil(() => title.waitScreen.alpha == 0f, 1000);
-        Engine.Frame();
-        Pad.PressButton("Cross");
-        RunUntil(() => WalkControl.Instance != null && WalkControl.Instance.readyToWalk, 2000);
-        parts = WalkControl.Instance.GetComponentsInChildren<Rigidbody>();
-        standing = Array.ConvertAll(parts, part => part.position - WalkControl.Instance.hips.transform.position);
+        FromTitle("uiScale:100", "ReturnGame:1");
+        Until(() => WalkControl.Instance != null && WalkControl.Instance.readyToWalk, 2000);
+        Put(WalkControl.Instance.hips.transform.position, -WalkControl.Instance.gravDir);
         return WalkControl.Instance;
-    }
-
-    static Rigidbody[] parts;
-    static Vector3[] standing;
-
-    // the robot's parts put back round its hips as they stood at the start, turned to "up" (no joints hold them
-    // together on the engine stand-in: loose arms and body drift off)
-    static void Assemble(Vector3 hips, Vector3 up)
-    {
-        for (int i = 0; i < parts.Length; i++)
-        {
-            if (!parts[i].isKinematic || parts[i].gameObject == WalkControl.Instance.hips)
-            {
-                parts[i].position = hips + Quaternion.FromToRotation(Vector3.up, up) * standing[i];
-                parts[i].velocity = Vector3.zero;
-            }
-        }
-    }
-
-    static void RunUntil(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.Frame();
-        }
-        Assert.True(done());
     }
 
     static void Hold(string axis, int frames)
@@ -123,12 +71,12 @@ public class PlanetTests : IDisposable
     {
         ResourceManager.Instance.AddFuel(9f);
         Pad.SetAxis("R2", 1f);
-        RunUntil(() => robot.landedPlanet == null, 200);
+        Until(() => robot.landedPlanet == null, 200);
         Engine.Run(60);
         Pad.SetAxis("R2", 0f);
         SystemManager.Instance.InitiateWarp(SystemManager.WarpType.Standard);
         Engine.Frame();
-        RunUntil(() => !SystemManager.isWarping, 3000);
+        Until(() => !SystemManager.isWarping, 3000);
         PlanetoidSetup planet = null;
         foreach (PlanetoidSetup p in UnityEngine.Object.FindObjectsOfType<PlanetoidSetup>())
         {
@@ -140,11 +88,11 @@ public class PlanetTests : IDisposable
         Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
         foreach (float height in new[] { 2f, 0.7f })
         {
-            Assemble(planet.transform.position + up * planet.transform.localScale.x * height, up);
+            Put(planet.transform.position + up * planet.transform.localScale.x * height, up);
             Engine.Frame();
         }
-        RunUntil(() => robot.landedPlanet == planet.gameObject, 5);
-        RunUntil(() => robot.readyToWalk, 300);
+        Until(() => robot.landedPlanet == planet.gameObject, 5);
+        Until(() => robot.readyToWalk, 300);
         return planet;
     }
 
@@ -155,11 +103,11 @@ public class PlanetTests : IDisposable
         PlanetoidSetup first = SystemManager.Instance.initPlanet;
         Assert.Equal(first.gameObject, robot.landedPlanet);
         Assert.Equal(1, Craters(first));
-        RunUntil(() => Note().Contains("left stick to walk"), 300);
+        Until(() => Note().Contains("left stick to walk"), 300);
         Assert.Equal(0, Stat(StatsManager.StatType.PlanetsVisited));
 
         PlanetoidSetup planet = LandOnNewPlanet(robot);
-        RunUntil(() => Said().EndsWith("PlanetThoughts"), 100);
+        Until(() => Said().EndsWith("PlanetThoughts"), 100);
         Dismiss();
         Assert.Equal(1, Craters(planet));
         Assert.Equal((Color)planet.planetColour, Highlight(robot));
@@ -208,7 +156,7 @@ public class PlanetTests : IDisposable
 
         // a stomp sends a shockwave out from the foot
         Pad.PressButton("Left");
-        RunUntil(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
+        Until(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
         Engine.Run(60);
 
         // a magnet sapper stuck to a foot weighs the steps down until a jump shakes it off
@@ -240,15 +188,15 @@ public class PlanetTests : IDisposable
         Hold("R2", 150);
         Assert.Equal(planet.gameObject, robot.landedPlanet);
         Assert.Equal(0f, robot.launchTimer);
-        RunUntil(() => Said() == "needFuelLines", 100);
+        Until(() => Said() == "needFuelLines", 100);
         Dismiss();
 
         ResourceManager.Instance.AddFuel(9f);
         Pad.SetAxis("R2", 1f);
-        RunUntil(() => robot.landedPlanet == null, 200);
+        Until(() => robot.landedPlanet == null, 200);
         Assert.Equal(2, Craters(planet));
         Assert.Equal(6f / 9f, ResourceManager.Instance.GetFuelLevel(), 3);
-        RunUntil(() => robot.playerState == WalkControl.PlayerState.boosting, 150);
+        Until(() => robot.playerState == WalkControl.PlayerState.boosting, 150);
         Engine.Run(2);
         Assert.Equal(6f / 9f * 500f, robot.extraBoost, 1);
         Assert.Equal(robot.extraBoost / 200f, robot.stardustParticles.emissionRate, 2);
@@ -267,7 +215,7 @@ public class PlanetTests : IDisposable
 
         // a storm cloud round the robot, hovering whole (nothing in the game puts one out: made here as its prefab would
         // be) leeches the fuel while it holds the robot, and stops once the robot is clear of it
-        Assemble(robot.hips.transform.position, Vector3.up);
+        Put(robot.hips.transform.position, Vector3.up);
         GameObject storm = new GameObject("StormCloud");
         storm.SetActive(false);
         storm.transform.position = robot.hips.transform.position;
@@ -280,7 +228,7 @@ public class PlanetTests : IDisposable
         cloud.cloudParticles.GetComponent<Renderer>().sharedMaterial = new Material((Shader)null);
         new GameObject("Flash", typeof(Light)).transform.SetParent(storm.transform);
         storm.SetActive(true);
-        RunUntil(() => ResourceManager.Instance.GetFuelLevel() < 1f, 60);
+        Until(() => ResourceManager.Instance.GetFuelLevel() < 1f, 60);
         float held = ResourceManager.Instance.GetFuelLevel(), seconds = 0f;
         for (int i = 0; i < 30; i++)
         {
@@ -320,7 +268,7 @@ public class PlanetTests : IDisposable
 
         // the stomp's shockwave uproots trees, fells buildings and wrecks tanks where it rises
         Pad.PressButton("Left");
-        RunUntil(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
+        Until(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
         GameObject shockwave = UnityEngine.Object.FindObjectOfType<Shockwave>().gameObject;
         Tree tree = Bring<Tree>(planet, props.treePrefab, shockwave);
         BuildingDummy building = Bring<BuildingDummy>(planet, null, shockwave);
@@ -361,12 +309,12 @@ public class PlanetTests : IDisposable
         PlanetaryShip ship = Bring<PlanetaryShip>(planet, props.defensiveShipPrefab, robot.head);
         Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
         ship.transform.position += up * 4f;
-        RunUntil(() => ship.readyToEngage, 200);
-        Assemble(robot.hips.transform.position, up);
+        Until(() => ship.readyToEngage, 200);
+        Put(robot.hips.transform.position, up);
         GameObject missile = UnityEngine.Object.Instantiate(ship.missilePrefab, robot.head.transform.position + up * 3f, Quaternion.LookRotation(-up));
         missile.GetComponent<MissileRocket>().SetTarget(robot.head.transform);
         missile.GetComponent<MissileRocket>().parentShip = ship.transform;
-        RunUntil(() => missile == null, 60);
+        Until(() => missile == null, 60);
         Assert.True(ship.isLaunched);
         Assert.True(SaveGameManager.Instance.GetSaveDataBool(SaveGameManager.SaveData.FirstMissileHit));
         Dismiss();
@@ -374,7 +322,7 @@ public class PlanetTests : IDisposable
         // a drone's laser shot hits the robot (it blinks) and is spent
         GameObject lazer = UnityEngine.Object.Instantiate(props.dronePrefab.GetComponent<Drone>().lazerPrefab, robot.head.transform.position + up * 3f, Quaternion.identity);
         lazer.transform.forward = -up;
-        RunUntil(() => lazer == null, 40);
+        Until(() => lazer == null, 40);
 
         // a train track (as a planet with trains has one) breaks where the robot walks through it
         TrainManager.Instance.MakeTrainTrack(planet.gameObject);
@@ -396,7 +344,7 @@ public class PlanetTests : IDisposable
         volcano.transform.up = up;
         volcano.transform.parent = planet.transform;
         Assert.False(Achieved("M_VolcanoLaunch"));
-        RunUntil(() => robot.landedPlanet == null, 120);
+        Until(() => robot.landedPlanet == null, 120);
         Assert.True(Achieved("M_VolcanoLaunch"));
     }
 

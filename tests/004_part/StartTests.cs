@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,16 +17,6 @@ public class StartTests : GameTest
         Until(() => title.waitScreen.alpha == 0f, 1000);
         Run("wait 1");
         return title;
-    }
-
-    // Title screen to the main game scene, with this save in the platform's save folder
-    static void StartGame(params string[] save)
-    {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save);
-        TitleReady();
-        Run("press Cross; wait 200");
-        Assert.Equal("MainGameScene", SceneManager.GetActiveScene().name);
     }
 
     static bool Deformed(PlanetoidSetup planet)
@@ -69,7 +57,7 @@ public class StartTests : GameTest
     [Fact]
     public void NewGameAppliesTheSettingsScalesTheUISetsUpThePlanetAndPlaysTheIntro()
     {
-        StartGame("invertVerticalFlight:1", "musicVolume:1", "difficulty:0");
+        FromTitle("invertVerticalFlight:1", "musicVolume:1", "difficulty:0");
         SettingsManager settings = SettingsManager.Instance;
         Assert.True(settings.invertFlightYToggle.isOn);
         Assert.False(settings.invertFlightXToggle.isOn);
@@ -116,7 +104,7 @@ public class StartTests : GameTest
     [Fact]
     public void ReturningGameSkipsTheIntroWithItsSavedProgress()
     {
-        StartGame("ReturnGame:1", "TutorialComplete:1", "uiScale:90", "StorySegmentsCollected:2", "FirstSystemCompleted:1");
+        FromTitle("ReturnGame:1", "TutorialComplete:1", "uiScale:90", "StorySegmentsCollected:2", "FirstSystemCompleted:1");
         Assert.False(SettingsManager.Instance.scalingUI.activeSelf);
         Assert.Equal(0.9f, SettingsManager.Instance.uiParent.localScale.x, 4);
         Until(() => !SystemManager.isInit, 1500);

@@ -1,8 +1,6 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,14 +11,7 @@ public class StoryTests : GameTest
     // The title screen, then Cross into the main game scene with this save, until the game is ready to play
     static void StartGame(params string[] save)
     {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save);
-        GameStart.Begin();
-        Run("wait 1");
-        TitleScreen title = UnityEngine.Object.FindObjectOfType<TitleScreen>();
-        Until(() => title.waitScreen.alpha == 0f, 1000);
-        Run("wait 1; press Cross; wait 200");
-        Assert.Equal("MainGameScene", SceneManager.GetActiveScene().name);
+        FromTitle(save);
         // a new game's story intro waits for Cross
         Until(() => StartGameManager.Instance.introScreen.alpha == 1f || !SystemManager.isInit, 1500);
         if (SystemManager.isInit)

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Steamworks;
@@ -11,48 +10,12 @@ using Object = UnityEngine.Object;
 // The physics only detects: where the robot would fly or step, its parts are set there and the game's triggers and
 // collisions take it from that point.
 [Collection("Game")]
-public class WarpTests : IDisposable
+public class WarpTests : GameTest
 {
-    public WarpTests()
-    {
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "warp-tests", Path.GetRandomFileName());
-        WalkControl.player = null;
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(Engine.DataPath))
-        {
-            Directory.Delete(Engine.DataPath, true);
-        }
-    }
-
-    static void Run(string commands)
-    {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
-    }
-
-    static void Until(Func<bool> done, int frames, string each = "wait 1")
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Run(each);
-        }
-        Assert.True(done());
-    }
-
     // A returning game with this save, from the title screen to the robot ready on the first planet
     static void StartGame(params string[] save)
     {
-        Directory.CreateDirectory(Engine.DataPath);
-        File.WriteAllLines(Path.Combine(Engine.DataPath, "SaveData.txt"), save.Concat(new[] { "uiScale:100", "ReturnGame:1", "TutorialComplete:1" }));
-        GameStart.Begin();
-        Run("wait 1");
-        TitleScreen title = Object.FindObjectOfType<TitleScreen>();
-        Until(() => title.waitScreen.alpha == 0f, 1000);
-        Run("wait 1; press Cross; wait 200");
+        FromTitle(save.Concat(new[] { "uiScale:100", "ReturnGame:1", "TutorialComplete:1" }).ToArray());
         Until(() => !SystemManager.isInit && WalkControl.Instance.readyToWalk, 2000);
     }
 
