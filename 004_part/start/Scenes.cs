@@ -131,7 +131,10 @@ public static partial class Scenes
         system.warpScreenText = Make<Text>("WarpScreenText", system.titleOverlay);
         system.blackLoad = Go("BlackLoad", ui, typeof(Image));
         system.blackholePrefab = Trigger(Prefab("Wormhole", typeof(Wormhole), typeof(SphereCollider)));
-        Trigger(Go("Wormhole", system, typeof(Wormhole), typeof(SphereCollider))).transform.position = new Vector3(300f, 0f, 600f);
+        system.blackholePrefab.transform.localScale = Vector3.one * 20f; // about a planet's size, for a flight to meet
+        Transform wormhole = Trigger(Go("Wormhole", system, typeof(Wormhole), typeof(SphereCollider))).transform;
+        wormhole.position = new Vector3(300f, 0f, 600f);
+        wormhole.localScale = system.blackholePrefab.transform.localScale;
 
         PlanetoidSetup planet = Planet(Go("Planet", system));
         system.initPlanet = planet;
@@ -439,8 +442,9 @@ public static partial class Scenes
         Trigger(Go("SpineCollider", robot.upperBody, typeof(BoxCollider)));
         Trigger(Go("Sensor", robot.hips, typeof(SphereCollider), typeof(CharacterSensor))).GetComponent<SphereCollider>().radius = 8f;
         robot.mouth = Go("Mouth", robot.head).transform;
-        robot.cameraPivot = Go("CameraPivot", robot).transform;
-        Go("FlightTarget", robot.cameraPivot).transform.localPosition = new Vector3(0f, 5f, -15f);
+        robot.cameraPivot = Go("CameraPivot", robot, typeof(FlightCameraPivot)).transform;
+        Go("FlightTarget", robot.cameraPivot).transform.localRotation = Quaternion.Euler(0f, 180f, 0f); // looks back through the pivot, the way a boost flies
+        robot.cameraPivot.GetChild(0).localPosition = new Vector3(0f, 0f, 15f);
         robot.cameraPivotGround = Go("CameraPivotGround", robot).transform;
         robot.spotLight = Go("SpotLight", robot).transform;
         robot.splashParticles = Go("Splash", robot, typeof(ParticleSystem));

@@ -12,7 +12,9 @@ public static partial class Scenes
         x.cloudColours = new[] { Color.red, Color.green, Color.blue, Color.yellow };
         x.cloudPrefab = Trigger(Prefab("ColourCloud", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(ColourCloud)));
         x.persistentParent = Go("Persistent", x).transform;
-        Trigger(Go("Wormhole", x.persistentParent, typeof(Wormhole), typeof(SphereCollider))).transform.localPosition = new Vector3(0f, 0f, 900f);
+        Transform wormhole = Trigger(Go("Wormhole", x.persistentParent, typeof(Wormhole), typeof(SphereCollider))).transform;
+        wormhole.localPosition = new Vector3(0f, 0f, 900f);
+        wormhole.localScale = system.blackholePrefab.transform.localScale;
 
         // the enemy's homeworld: a planet in the middle of its system, big enough for its many props
         EnemyHomeworld home = system.enemyHomeworld;

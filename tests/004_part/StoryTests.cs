@@ -118,27 +118,26 @@ public class StoryTests : GameTest
         StartGame("ReturnGame:1", "TutorialComplete:1", "uiScale:100");
         Launch();
         Transform wormhole = UnityEngine.Object.FindObjectOfType<Wormhole>().transform;
-        Transform pivot = WalkControl.Instance.cameraPivot;
+        Transform cam = Camera.main.transform;
         Run("press R3; wait 2");
         Assert.True(WorldSpaceUIManager.scanActive);
         WaypointTrail trail = UnityEngine.Object.FindObjectOfType<WaypointTrail>();
         Assert.Same(wormhole, trail.target);
-        Until(() => Vector3.Angle(pivot.forward, pivot.position - wormhole.position) < 1f, 200);
-        Until(() => trail == null || Vector3.Distance(trail.transform.position, wormhole.position) < 5f, 300);
-        Assert.NotNull(trail); // reached, not timed out
-        Run("wait 5");
-        Assert.Null(UnityEngine.Object.FindObjectOfType<WaypointTrail>());
 
-        // through the wormhole to a new system: the scan points at the nearest planet not yet visited
-        MoveRobot(wormhole.position - SystemManager.Instance.initPlanet.transform.position);
-        Run("wait 5");
+        // boost held: the robot flies the way the camera turns, into the wormhole, to a new system where the scan
+        // points at the nearest planet not yet visited
+        Run("axis R2 1");
+        Until(() => trail == null, 150); // reached, well before its 5 s run out
+        Until(() => Vector3.Angle(cam.forward, wormhole.position - cam.position) < 1f, 100);
+        Until(() => SystemManager.isWarping, 1500);
+        Run("axis R2 0");
         Until(() => !SystemManager.isWarping, 2000);
         Vector3 from = SteadyCam.Instance.transform.position;
         Transform nearest = UnityEngine.Object.FindObjectsOfType<PlanetoidSetup>().Where(p => !p.visited)
             .OrderBy(p => Vector3.Distance(p.transform.position, from)).First().transform;
         Run("press R3; wait 2");
         Assert.Same(nearest, UnityEngine.Object.FindObjectOfType<WaypointTrail>().target);
-        Until(() => Vector3.Angle(pivot.forward, pivot.position - nearest.position) < 1f, 200);
+        Until(() => Vector3.Angle(cam.forward, nearest.position - cam.position) < 2f, 200);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -76,9 +76,9 @@ public class WarpTests : GameTest
         PlanetoidSetup home = system.initPlanet;
         Color oldSun = system.sun.GetComponent<Renderer>().material.GetColor("_Color");
         Launch();
-        PlaceRobot(Wormholes(false).Single().transform.position);
-        Run("wait 2");
-        Assert.True(SystemManager.isWarping);
+        Run("press R3; wait 120; axis R2 1"); // the scan turns the camera to the wormhole, the boost flies the way it looks
+        Until(() => SystemManager.isWarping, 1500);
+        Run("axis R2 0");
         Until(() => system.warpCamera.enabled && system.warpScreenText.text != "", 300);
         Assert.Equal(Localization.GetString("warp_title_0"), system.warpScreenText.text);
         Until(() => !SystemManager.isWarping, 6000);
