@@ -61,6 +61,7 @@ public static partial class Scenes
         custom.handAttachments = new[] { on[2], on[3] };
         custom.footAttachments = new[] { on[4], on[5] };
         custom.customizationLight = Make<Light>("CustomizationLight", custom);
+        custom.unlockAll = false; // only the parts found can be worn
         Selectable[] partButtons = new Selectable[4];
         custom.partButtons = new PartSelectorButton[4];
         string[] types = { "Head", "Chest", "Arms", "Legs" };
@@ -100,11 +101,13 @@ public static partial class Scenes
         custom.secretParts[0].sequence.AddRange(new[] { ConflictManager.ChallengeButtons.Cross, ConflictManager.ChallengeButtons.Circle,
             ConflictManager.ChallengeButtons.Square, ConflictManager.ChallengeButtons.Triangle });
 
-        // the story archive: its back issues (made from the archive prefab) are buttons; the warning inside it; the code
-        // breaker with its five cipher knobs; a chapter page per issue, its text boxes shown one by one
+        // the story archive: its back issues (made from the archive prefab) are buttons in a column under Back; the warning
+        // inside it; the code breaker with its five cipher knobs; a chapter page per issue, its text boxes shown one by one
         Add(story.archivePrefab, typeof(Button));
         Add(story.archivePrefab, typeof(UIButton));
         story.archiveParent = steady.storyOverlay;
+        Add(story.archiveParent, typeof(ColumnLayout));
+        story.archiveParent.transform.localPosition = new Vector3(400f, 0f, 0f); // beside the pause menu, which closes as it opens
         story.warningOverlay = Go("Warning", archive);
         story.warningOverlay.SetActive(false);
         Make<Text>("Text", story.warningOverlay);
@@ -206,6 +209,18 @@ public class SelectTrigger : MonoBehaviour, ISelectHandler
     public void OnSelect(BaseEventData eventData) { onSelect.Invoke(); }
 }
 
+// Unity's GridLayoutGroup of one column, as the archive menu holds it: its children one under another
+public class ColumnLayout : GridLayoutGroup
+{
+    void LateUpdate()
+    {
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            transform.GetChild(i).localPosition = new Vector3(0f, -60f * i, 0f);
+        }
+    }
+}
+
 // The menus' "Disable" animation: at its end (a quarter second, unscaled) its event calls UIDisabledComplete
 public class ClosingClip : MonoBehaviour
 {
@@ -225,5 +240,15 @@ public class ClosingClip : MonoBehaviour
             closing = -1f;
             SendMessage("UIDisabledComplete");
         }
+    }
+}
+
+// The photo UI's "FadeIn" and "FadeOut" animations: its canvas group's alpha goes to 1 or 0 in a quarter second, unscaled
+public class FadeClips : MonoBehaviour
+{
+    void Update()
+    {
+        CanvasGroup group = GetComponent<CanvasGroup>();
+        group.alpha = Mathf.MoveTowards(group.alpha, GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("FadeIn") ? 1f : 0f, Time.unscaledDeltaTime * 4f);
     }
 }

@@ -190,7 +190,7 @@ public static partial class Scenes
         notes.notificationPopup = Make<UIAnimator>("NotificationPopup", notes);
         Make<Text>("NotificationText", notes.notificationPopup);
         notes.notificationButtonIcon = Make<Image>("ButtonIcon", notes.notificationPopup);
-        notes.fullscreenNotification = Make<CanvasGroup>("FullscreenNotification", notes);
+        notes.fullscreenNotification = Make<CanvasGroup>("FullscreenNotification", ui); // over the notes, which fade out in a pause
         notes.fullscreenNotification.alpha = 0f;
         notes.fullscreenText = Make<Text>("FullscreenText", notes.fullscreenNotification);
         notes.quitPrompt = Off(Go("QuitPrompt", notes));
@@ -273,7 +273,7 @@ public static partial class Scenes
         Make<Text>("Text", steady.monsterText);
         steady.monsterBackdropPrefab = Prefab("MonsterBackdrop", typeof(MeshFilter), typeof(MeshRenderer), typeof(MonsterBackdrop));
         steady.waypointTrailPrefab = Prefab("WaypointTrail", typeof(TrailRenderer), typeof(WaypointTrail));
-        cinema.photoModeUI = Go("PhotoModeUI", ui, typeof(Animator), typeof(CanvasGroup)); // its animation fades it in; none here
+        cinema.photoModeUI = Go("PhotoModeUI", ui, typeof(Animator), typeof(CanvasGroup), typeof(FadeClips)); // its animations fade it in and out
         cinema.photoModeUI.GetComponent<CanvasGroup>().alpha = 0f;
         cinema.filterDisplay = Make<Text>("FilterDisplay", cinema.photoModeUI);
         thoughts.lightningPrefab = Prefab("Lightning", typeof(LineRenderer), typeof(LightningBolt));

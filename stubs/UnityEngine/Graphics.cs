@@ -375,9 +375,17 @@ namespace UnityEngine
         public Material material;
     }
 
-    // No animation clips exist here: playing a state animates nothing.
+    // No animation clips exist here: playing a state animates nothing, but the state played becomes the current one.
     public class Animator : Behaviour
     {
-        public void Play(string stateName) { }
+        string state = "";
+        public void Play(string stateName) { state = stateName; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string name;
+        public bool IsName(string name) { return this.name == name; }
     }
 }

@@ -26,9 +26,18 @@ public abstract class GameTest : IDisposable
         }
     }
 
-    protected static void Run(string commands)
+    // Returns what the commands printed (the `screen` command's texts)
+    protected static string Run(string commands)
     {
-        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), TextWriter.Null);
+        StringWriter output = new StringWriter();
+        GameStart.Run(new StringReader(commands.Replace("; ", "\n")), output);
+        return output.ToString();
+    }
+
+    // A tag's text as a note shows it and the `screen` command prints it
+    protected static string Shown(string tag)
+    {
+        return System.Text.RegularExpressions.Regex.Unescape(Localization.GetString(tag)).Replace("\n", " / ");
     }
 
     // Runs the command (a frame by default) until it is done

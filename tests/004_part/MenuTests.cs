@@ -61,10 +61,14 @@ public class MenuTests : GameTest
         Assert.Equal(name, Selected.name);
     }
 
-    // The archive's issues stand in a list that nothing lays out here (no layout in the stand-in): the cursor is put on one
+    // Moves the selection down the archive's column of issues with the stick until it is on this one
     static void PointAt(Component issue)
     {
-        EventSystem.current.SetSelectedGameObject(issue.gameObject);
+        for (int i = 0; i < 12 && Selected != issue.gameObject; i++)
+        {
+            Run("axis vertical -1; wait 1; axis vertical 0; wait 1");
+        }
+        Assert.Same(issue.gameObject, Selected);
     }
 
     static bool Open(GameObject menu) { return menu.activeInHierarchy && menu.GetComponent<UIAnimator>().isEnabled; }
@@ -171,36 +175,37 @@ public class MenuTests : GameTest
     [Fact]
     public void PartsMenuEquipsAndRandomisesPartsWarpCodesUnlockSecretPartsAndThePartsFileIsSavedAndLoaded()
     {
-        Returning("PartsTutorialCompleted:1");
+        Returning();
         CustomizationManager c = CustomizationManager.Instance;
         Run("press Option; wait 40");
         SelectButton("Parts");
         Run("press Cross; wait 2");
         Assert.True(Open(SteadyCam.Instance.partsOverlay));
-        RobotPart[] chosen = new RobotPart[4];
+        // its first opening stops on the note, shown over the paused game until Cross
+        Assert.Contains("FullscreenText: " + Shown(NotificationUIManager.Instance.partsNote.tag), Run("wait 70; screen"));
+        Run("press Cross; wait 1");
+        Assert.DoesNotContain("FullscreenText", Run("screen"));
+
+        // with no parts file only the first part of each type is found: the locked ones (and the secret head) are passed over
         foreach (PartSelectorButton button in c.partButtons)
         {
             SelectButton(button.name);
             Run("axis horizontal 1; wait 1; axis horizontal 0; wait 2");
-            int type = (int)button.partType;
-            chosen[type] = c.groupedParts[type].Find(p => p.isDefault);
-            Assert.Same(chosen[type].mesh, Worn(c, button.partType));
+            RobotPart worn = c.groupedParts[(int)button.partType].Find(p => p.isDefault);
+            Assert.True(worn.startDefault);
+            Assert.Same(worn.mesh, Worn(c, button.partType));
             Assert.Same(button.gameObject, Selected);
         }
-        Assert.False(chosen[0].startDefault);
-
         Run("press Triangle; wait 1");
         foreach (PartSelectorButton button in c.partButtons)
         {
-            RobotPart worn = c.groupedParts[(int)button.partType].Find(p => p.isDefault);
-            Assert.Equal(1, worn.lockedStatus);
-            Assert.Same(worn.mesh, Worn(c, button.partType));
-            chosen[(int)button.partType] = worn;
+            Assert.Same(c.groupedParts[(int)button.partType][0].mesh, Worn(c, button.partType));
         }
 
         Run("press Circle; wait 2");
         string[] file = File.ReadAllLines(Path.Combine(Engine.DataPath, "Parts.txt"));
-        Assert.Contains(chosen[0].gameObject.name + ",1,1", file);
+        Assert.Contains("HeadA,1,1", file);
+        Assert.Contains("HeadB,0,0", file);
         byte[] cloud = new byte[Steamworks.SteamRemoteStorage.GetFileSize("partdata.txt")];
         Steamworks.SteamRemoteStorage.FileRead("partdata.txt", cloud, cloud.Length);
         Assert.Equal(string.Join("|", file) + "|", System.Text.Encoding.Unicode.GetString(cloud));
@@ -218,16 +223,23 @@ public class MenuTests : GameTest
         Assert.Equal(1, secret.part.lockedStatus);
         Assert.Contains(secret.part.gameObject.name + ",1,", File.ReadAllText(Path.Combine(Engine.DataPath, "Parts.txt")));
 
-        // the next start (after the warp, which saves) wears the saved parts, read from disk when the cloud has none
+        // after the warp the found secret head is worn, past the locked heads
         Until(() => !SystemManager.isWarping, 3000);
+        Run("press Option; wait 40");
+        SelectButton("Parts");
+        Run("press Cross; wait 2");
+        SelectButton("Head");
+        Run("axis horizontal 1; wait 1; axis horizontal 0; wait 2");
+        Assert.Same(secret.part.mesh, Worn(c, CustomizationManager.PartType.head));
+        Run("press Circle; wait 2");
+
+        // the next start wears the saved parts, read from disk when the cloud has none
         Engine.Reset();
         Steamworks.SteamRemoteStorage.FileDelete("partdata.txt");
         Returning();
         c = CustomizationManager.Instance;
-        for (int i = 0; i < 4; i++)
-        {
-            Assert.Equal(chosen[i].mesh.name, Worn(c, (CustomizationManager.PartType)i).name);
-        }
+        Assert.Equal(secret.part.mesh.name, Worn(c, CustomizationManager.PartType.head).name);
+        Assert.Equal("ChestA", Worn(c, CustomizationManager.PartType.chest).name);
         Assert.Equal(1, c.secretParts[0].part.lockedStatus);
         Assert.Empty(Engine.Exceptions);
     }

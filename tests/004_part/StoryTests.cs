@@ -65,14 +65,12 @@ public class StoryTests : GameTest
         // the pad lost: a full-stop note holds the game (the walk step gets no time) until Cross
         Rewired.ReInput.DisconnectJoystick(pad);
         Assert.True(NotificationUIManager.fullscreenNotificationActive);
-        Assert.Equal(System.Text.RegularExpressions.Regex.Unescape(Localization.GetString("note_controller")), NotificationUIManager.Instance.fullscreenText.text);
-        Run("axis yaxis 1; wait 150");
+        Assert.Contains("FullscreenText: " + Shown("note_controller"), Run("axis yaxis 1; wait 150; screen"));
         Assert.Equal(0f, Time.timeScale);
-        Assert.Equal(1f, NotificationUIManager.Instance.fullscreenNotification.alpha);
         Note("tut_walk", 1);
         Run("press Cross; wait 1");
         Assert.False(NotificationUIManager.fullscreenNotificationActive);
-        Assert.Equal(0f, NotificationUIManager.Instance.fullscreenNotification.alpha);
+        Assert.DoesNotContain("FullscreenText", Run("screen"));
         Assert.Equal(1f, Time.timeScale);
 
         Run("wait 60");
@@ -152,6 +150,7 @@ public class StoryTests : GameTest
         Assert.True(CinemaCamera.cinemaMode);
         Assert.Equal(0f, Time.timeScale);
         Assert.False(SteadyCam.Instance.enabled);
+        Assert.Contains("FilterDisplay: " + Localization.GetString("filter_none"), Run("wait 15; screen"));
 
         // the stick moves the free camera sideways, R1 dollies it forward, the pad's Up zooms in
         Vector3 at = cam.transform.position;
@@ -165,7 +164,7 @@ public class StoryTests : GameTest
         Run("press Right; wait 1");
         Assert.Equal(1, cinema.currentFilterIndex);
         Assert.Same(cinema.filters[1].shader, cinema.filter.shader);
-        Assert.Equal(Localization.GetString("filter_sketch"), cinema.filterDisplay.text);
+        Assert.Contains("FilterDisplay: " + Localization.GetString("filter_sketch"), Run("screen"));
 
         // Circle: back to the game's camera, its time, field of view and first filter
         Run("press Circle; wait 1");
@@ -173,7 +172,7 @@ public class StoryTests : GameTest
         Assert.Equal(1f, Time.timeScale);
         Assert.True(SteadyCam.Instance.enabled);
         Assert.Same(cinema.filters[0].shader, cinema.filter.shader);
-        Run("wait 60");
+        Assert.DoesNotContain("FilterDisplay", Run("wait 60; screen"));
         Assert.InRange(cam.fieldOfView, 59f, 60f);
         Assert.Empty(Engine.Exceptions);
     }
