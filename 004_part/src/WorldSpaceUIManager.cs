@@ -35,7 +35,7 @@ public class WorldSpaceUIManager : MonoBehaviour
         {
             GameObject label = Instantiate(planetLabelPrefab, planet.transform.position + planet.transform.up * planet.transform.localScale.y * labelHeight, Quaternion.identity);
             label.transform.parent = planet.transform;
-            label.GetComponentInChildren<Text>().text = planet.planetName;
+            label.GetComponentInChildren<Text>().text = planet.planetType.name;
             label.SetActive(scanActive);
             planetLabels.Add(label);
         }

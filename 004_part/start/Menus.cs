@@ -129,7 +129,7 @@ public static partial class Scenes
             Add(page.GetComponent<UIControlHandler>().defaultSelection.gameObject, typeof(DioramaListener));
             for (int j = 0; j < 2; j++)
             {
-                Make<Text>("Line", Make<CanvasGroup>("TextBox" + j, page));
+                Make<Text>("Line", Make<CanvasGroup>("TextBox" + j, page)).text = Localization.GetString("diorama_" + i + "_" + j);
             }
             Make<Text>("Text", Go("DioramaContinuePrompt", page));
             Add(page, typeof(DioramaTextHandler));

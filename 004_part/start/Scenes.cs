@@ -135,6 +135,7 @@ public static partial class Scenes
 
         PlanetoidSetup planet = Planet(Go("Planet", system));
         system.initPlanet = planet;
+        planet.planetType = system.nonCombatPlanet;
         planet.transform.position = new Vector3(0f, 0f, 600f);
 
         WalkControl robot = Robot(planet);
@@ -168,6 +169,7 @@ public static partial class Scenes
                 if (f.FieldType == typeof(int)) f.SetValue(type, f.Name.Contains("Max") ? 3 : 1);
                 if (f.FieldType == typeof(float)) f.SetValue(type, 1f);
             }
+            type.name = type == system.nonCombatPlanet ? "Peaceful planet" : "Defended planet";
         }
         WorldSpaceUIManager labels = Make<WorldSpaceUIManager>("WorldSpaceUI", null);
         labels.scanWave = Make<ParticleSystem>("ScanWave", labels);
@@ -179,7 +181,7 @@ public static partial class Scenes
 
         // the UI
         NotificationUIManager notes = Make<NotificationUIManager>("NotificationUI", ui);
-        notes.tutStrings = Tags("tut_walk", "tut_explore", "tut_turn", "tut_zoom_out", "tut_zoom_in", "tut_collect_fuel",
+        notes.tutStrings = Tags("tut_walk", "tut_explore", "tut_turn", "tut_zoom_in", "tut_zoom_out", "tut_collect_fuel",
             "tut_launch", "tut_space", "tut_look", "tut_scan", "tut_fly", "tut_land");
         LocalizedString[] noteTags = Tags("tut_stomp_part", "tut_find_wormhole", "tut_find_closest", "note_parts", "note_conflict",
             "note_conflict_lost", "note_decoder", "note_controller");
@@ -193,7 +195,8 @@ public static partial class Scenes
         notes.fullscreenNotification = Make<CanvasGroup>("FullscreenNotification", notes);
         notes.fullscreenNotification.alpha = 0f;
         notes.fullscreenText = Make<Text>("FullscreenText", notes.fullscreenNotification);
-        notes.quitPrompt = Off(Go("QuitPrompt", notes));
+        notes.quitPrompt = Off(Go("QuitPrompt", ui)); // over the pause menu, which fades the notes out
+        Make<Text>("Text", notes.quitPrompt).text = Localization.GetString("quit_prompt");
         notes.uiInputModule = eventSystem.GetComponent<RewiredStandaloneInputModule>();
 
         SettingsManager settings = Make<SettingsManager>("Settings", ui);

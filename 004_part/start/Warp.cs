@@ -17,6 +17,7 @@ public static partial class Scenes
         // the enemy's homeworld: a planet in the middle of its system, big enough for its many props
         EnemyHomeworld home = system.enemyHomeworld;
         Planet(home.gameObject).transform.localScale = Vector3.one * 120f;
+        home.GetComponent<PlanetoidSetup>().planetType.name = "Monster homeworld";
         home.ambienceRotator = Go("AmbienceRotator", home).transform;
         Go("Ambience", home.ambienceRotator);
         home.creditsParent = Go("Credits", home);
@@ -45,9 +46,11 @@ public static partial class Scenes
         // the ending: the life choice, the black screen and the credits
         EndGameManager end = roots.Find(g => g.name == "EndGameManager").GetComponent<EndGameManager>();
         end.choicesUI = Go("Choices", ui, typeof(UIAnimator)).GetComponent<UIAnimator>();
+        Make<Text>("Text", end.choicesUI).text = Localization.GetString("final_choice");
         end.blackScreen = Make<CanvasGroup>("BlackScreen", ui);
         end.credits = Array.ConvertAll(new int[3], i => Make<CanvasGroup>("Credits", ui));
         foreach (CanvasGroup group in new[] { end.blackScreen, end.credits[0], end.credits[1], end.credits[2] }) group.alpha = 0f;
+        for (int i = 0; i < 3; i++) Make<Text>("Text", end.credits[i]).text = Localization.GetString("credits_" + i);
         CharacterJoint[] joints = Array.ConvertAll(new[] { robot.leftArm, robot.rightArm, robot.head }, g => g.AddComponent<CharacterJoint>());
         robot.selfDestructJointSets = new[] { new WalkControl.SelfDestructJointSet { joints = joints } };
     }

@@ -1,4 +1,9 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
@@ -176,6 +181,33 @@ public class GameRulesTests : GameTest
         Assert.Equal("difficulty_not_in_table", Localization.GetString("difficulty_not_in_table"));
 
         Assert.Equal("Decode cafe noel", Localization.RemoveDiacritics("Decode caf\u00e9 no\u00ebl"));
+
+        // every tag that the started game's objects and prefabs hold (lists of thoughts, names, titles) is in the table
+        FromTitle();
+        List<string> tags = new List<string>();
+        HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+        foreach (MonoBehaviour m in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+        {
+            TagsHeld(m, seen, tags);
+        }
+        Assert.Contains("introDialog", tags);
+        Assert.Empty(tags.Where(t => Localization.GetString(t) == t).Distinct());
+        // nor does a text that the scene holds (its quit prompt, diorama lines, final choice, credits) show a tag
+        IEnumerable<Transform> roots = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct();
+        Assert.DoesNotContain(roots.SelectMany(r => r.GetComponentsInChildren<Text>(true)).Select(t => t.text), t => Regex.IsMatch(t, @"^\w+_\w+$"));
+    }
+
+    static void TagsHeld(object o, HashSet<object> seen, List<string> tags)
+    {
+        if (o == null || o is string || o.GetType().IsValueType || !seen.Add(o)) return;
+        if (o is LocalizedString) tags.Add(((LocalizedString)o).tag);
+        if (o is RobotThoughts.NarrativeThought) tags.Add(((RobotThoughts.NarrativeThought)o).locTag);
+        if (o is GameObject) o = ((GameObject)o).GetComponentsInChildren<MonoBehaviour>(true);
+        if (o is IEnumerable && !(o is Transform)) foreach (object x in (IEnumerable)o) TagsHeld(x, seen, tags);
+        else if (o.GetType().Assembly == typeof(LocalizedString).Assembly)
+        {
+            foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) TagsHeld(f.GetValue(o), seen, tags);
+        }
     }
 
     [Fact]

@@ -107,7 +107,7 @@ public class PlanetTests : GameTest
         Assert.Equal(0, Stat(StatsManager.StatType.PlanetsVisited));
 
         PlanetoidSetup planet = LandOnNewPlanet(robot);
-        Until(() => Said().EndsWith("PlanetThoughts"), 100);
+        Until(() => Said() == Localization.GetString(planet.bossPlanet ? "secondPlanetThoughts" : "firstPlanetThoughts"), 100);
         Dismiss();
         Assert.Equal(1, Craters(planet));
         Assert.Equal((Color)planet.planetColour, Highlight(robot));
@@ -188,7 +188,7 @@ public class PlanetTests : GameTest
         Hold("R2", 150);
         Assert.Equal(planet.gameObject, robot.landedPlanet);
         Assert.Equal(0f, robot.launchTimer);
-        Until(() => Said() == "needFuelLines", 100);
+        Until(() => Said() == Localization.GetString("needFuelLines"), 100);
         Dismiss();
 
         ResourceManager.Instance.AddFuel(9f);

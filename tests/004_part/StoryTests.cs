@@ -82,11 +82,11 @@ public class StoryTests : GameTest
         Run("axis yaxis -1; wait 130; axis yaxis 0");
         Note("tut_turn");
         Run("axis waxis 1; wait 65; axis waxis 0");
-        Note("tut_zoom_out");
-        Run("hold L1; wait 60; release L1");
-        Note("tut_zoom_out", 1);
-        Run("hold R1; wait 35; release R1");
         Note("tut_zoom_in");
+        Run("hold L1; wait 60; release L1");
+        Note("tut_zoom_in", 1);
+        Run("hold R1; wait 35; release R1");
+        Note("tut_zoom_out");
         Run("hold L1; wait 35; release L1");
         Note("tut_collect_fuel");
         Run("wait 2");
