@@ -12,6 +12,8 @@ public class AsteroidGenerator : MonoBehaviour
     public int cometCount = 3;
     public float beltWidth = 100f;
     public ParticleSystem stardust;   // the dust the robot flies through, kept outside this object
+    public float stardustBoost = 100f; // added to the robot's boost for each second it boosts through the dust
+    public GameObject stormCloudPrefab; // a StormCloud, put ahead of the robot as a long boost ends
 
     private void Awake()
     {
@@ -49,10 +51,26 @@ public class AsteroidGenerator : MonoBehaviour
         }
     }
 
+    // the robot boosting through the dust gathers it
+    private void Update()
+    {
+        if (stardust.isPlaying && WalkControl.Instance.playerState == WalkControl.PlayerState.boosting)
+        {
+            WalkControl.Instance.stardustBoost += stardustBoost * Time.deltaTime;
+        }
+    }
+
     public void ResetStardust()
     {
+        Debug.Log("Stardust reset, the boost had gathered " + WalkControl.Instance.stardustBoost);
         stardust.Clear();
         stardust.Play();
+        // the end of a boost through a second's dust or more: a storm cloud ahead, where the robot coasts on
+        if (WalkControl.Instance.stardustBoost >= stardustBoost)
+        {
+            Transform hips = WalkControl.Instance.hips.transform;
+            Instantiate(stormCloudPrefab, hips.position + hips.GetComponent<Rigidbody>().velocity.normalized * 150f, Quaternion.identity);
+        }
     }
 
     public void ClearStardust()

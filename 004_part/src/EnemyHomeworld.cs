@@ -320,6 +320,8 @@ public class EnemyHomeworld : MonoBehaviour
             WalkControl.Instance.ForcedTakeoff(false);
 
             MilestoneManager.Instance.UpdateMilestone(MilestoneManager.MilestoneType.M_EnemyFactoryDestroyed, false);
+            SaveGameManager.Instance.SetSaveDataBool(SaveGameManager.SaveData.EnemyPlanetDestroyed, true);
+            SaveGameManager.Instance.UpdateSaveFile();
 
             destructionParticles.Play();
 

@@ -96,6 +96,7 @@ public class StormCloud : MonoBehaviour
 
             warning = true;
             leeching = true;
+            Debug.Log("Storm cloud leeching fuel from " + ResourceManager.Instance.GetFuelLevel());
             if(arcLoop == null)
             {
                 arcLoop = AudioManager.Instance.spaceStormLoop.Play(WalkControl.Instance.hips.transform,loops:-1);
@@ -110,6 +111,7 @@ public class StormCloud : MonoBehaviour
             leeching = false;
             if(arcLoop != null)
             {
+                Debug.Log("Storm cloud let go, fuel left " + ResourceManager.Instance.GetFuelLevel());
                 arcLoop.Stop();
                 arcLoop = null;
             }

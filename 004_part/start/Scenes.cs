@@ -160,6 +160,11 @@ public static partial class Scenes
         asteroids.asteroidPrefab = Prefab("Asteroid", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody));
         asteroids.cometPrefab = Prefab("Comet", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody), typeof(Satelite));
         asteroids.stardust = Make<ParticleSystem>("Stardust", null);
+        asteroids.stormCloudPrefab = Trigger(Prefab("StormCloud", typeof(SphereCollider), typeof(ScaleTransition), typeof(StormCloud)));
+        asteroids.stormCloudPrefab.GetComponent<ScaleTransition>().targetScale = Vector3.one * 20f;
+        Transform arc = asteroids.stormCloudPrefab.GetComponent<StormCloud>().arc = Go("Arc", asteroids.stormCloudPrefab, typeof(LineRenderer)).transform;
+        arc.GetComponent<LineRenderer>().SetVertexCount(4);
+        Make<Light>("Lightning", asteroids.stormCloudPrefab);
         Props(Make<PlanetGenerator>("PlanetGenerator", null), robot);
         foreach (PlanetType type in new List<PlanetType>(system.planetTypes) { system.nonCombatPlanet })
         {

@@ -119,14 +119,19 @@ public class GameRulesTests : GameTest
     [Fact]
     public void AStormCloudLeechesFuelDownToEmptyAndNoFurther()
     {
-        ResourceManager fuel = Add<ResourceManager>();
-        Engine.Frame();
-        fuel.AutoFillFuel();
-        for (float seconds = 0f; seconds < fuel.maxFuel / fuel.leechRate + 1f; seconds += Time.deltaTime)
-        {
-            Engine.Frame();
-            fuel.LeechFuel();
-        }
+        FromTitle("uiScale:100", "ReturnGame:1", "TutorialComplete:1");
+        Until(() => WalkControl.Instance != null && WalkControl.Instance.readyToWalk, 2000);
+        Until(() => !RobotThoughts.waitForDialog, 600, "press Cross; wait 2");
+        Run("axis R2 1");
+        Until(() => WalkControl.Instance.landedPlanet == null, 600);
+        Until(() => WalkControl.Instance.playerState == WalkControl.PlayerState.boosting, 300);
+        Run("wait 120; axis R2 0; wait 5");
+
+        // the storm cloud put in the flight path as the boost ended, with the robot held in it at rest
+        Put(Object.FindObjectOfType<StormCloud>().transform.position, Vector3.up);
+        ResourceManager fuel = ResourceManager.Instance;
+        Until(() => fuel.GetFuelLevel() == 0f, 600);
+        Run("wait 60");
         Assert.Equal(0f, fuel.GetFuelLevel());
         Assert.False(fuel.SufficientFuel(false));
     }

@@ -196,9 +196,11 @@ public class PlanetTests : GameTest
         Until(() => robot.landedPlanet == null, 200);
         Assert.Equal(2, Craters(planet));
         Assert.Equal(6f / 9f, ResourceManager.Instance.GetFuelLevel(), 3);
+
+        // boosting, the robot gathers the stardust into its boost
         Until(() => robot.playerState == WalkControl.PlayerState.boosting, 150);
-        Engine.Run(2);
-        Assert.Equal(6f / 9f * 500f, robot.extraBoost, 1);
+        Engine.Run(120);
+        Assert.InRange(robot.extraBoost - 6f / 9f * 500f, 50f, robot.stardustBoost); // the fuel's share and the dust's, to the last frame
         Assert.Equal(robot.extraBoost / 200f, robot.stardustParticles.emissionRate, 2);
         Pad.SetAxis("R2", 0f);
 
@@ -213,22 +215,9 @@ public class PlanetTests : GameTest
         Assert.Equal(1, Stat(StatsManager.StatType.CometsDestroyed));
         Assert.True(Achieved("M_CometDestroyed"));
 
-        // a storm cloud round the robot, hovering whole (nothing in the game puts one out: made here as its prefab would
-        // be) leeches the fuel while it holds the robot, and stops once the robot is clear of it
-        Put(robot.hips.transform.position, Vector3.up);
-        GameObject storm = new GameObject("StormCloud");
-        storm.SetActive(false);
-        storm.transform.position = robot.hips.transform.position;
-        storm.AddComponent<SphereCollider>().isTrigger = true;
-        storm.AddComponent<ScaleTransition>().targetScale = Vector3.one * 20f;
-        StormCloud cloud = storm.AddComponent<StormCloud>();
-        cloud.arc = new GameObject("Arc", typeof(LineRenderer)).transform;
-        cloud.arc.GetComponent<LineRenderer>().SetVertexCount(4);
-        cloud.cloudParticles = new GameObject("Cloud", typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>();
-        cloud.cloudParticles.GetComponent<Renderer>().sharedMaterial = new Material((Shader)null);
-        new GameObject("Flash", typeof(Light)).transform.SetParent(storm.transform);
-        storm.SetActive(true);
-        Until(() => ResourceManager.Instance.GetFuelLevel() < 1f, 60);
+        // the storm cloud that the asteroid generator put in the flight path as the boost ended leeches the fuel while it
+        // holds the coasting robot, and stops once the robot is clear of it
+        Until(() => ResourceManager.Instance.GetFuelLevel() < 1f, 900);
         float held = ResourceManager.Instance.GetFuelLevel(), seconds = 0f;
         for (int i = 0; i < 30; i++)
         {
@@ -236,8 +225,7 @@ public class PlanetTests : GameTest
             seconds += Time.deltaTime;
         }
         Assert.Equal(held - seconds * ResourceManager.Instance.leechRate / ResourceManager.Instance.maxFuel, ResourceManager.Instance.GetFuelLevel(), 3);
-        storm.transform.position += Vector3.one * 100f;
-        Engine.Run(2);
+        Engine.Run(180);
         held = ResourceManager.Instance.GetFuelLevel();
         Engine.Run(30);
         Assert.Equal(held, ResourceManager.Instance.GetFuelLevel());

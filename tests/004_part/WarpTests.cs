@@ -163,6 +163,12 @@ public class WarpTests : GameTest
         Until(() => EndGameManager.endCredits, 2000, "press Cross; wait 1");
         Until(() => Achieved("M_EnemyFactoryDestroyed"), 2000);
         Until(() => SceneManager.GetActiveScene().name == "TitleScreen", 6000);
+
+        // the fall is saved: the next start no longer offers the enemy system
+        Assert.Contains("EnemyPlanetDestroyed:1", File.ReadAllLines(Path.Combine(Engine.DataPath, "SaveData.txt")));
+        Until(() => SceneManager.GetActiveScene().name == "MainGameScene", 2000, "press Cross; wait 10");
+        Until(() => !SystemManager.isInit, 2000);
+        Assert.False(SystemManager.Instance.enemyHomeworldAvailable);
     }
 
     [Fact]
