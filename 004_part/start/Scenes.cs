@@ -85,8 +85,8 @@ public static partial class Scenes
             if (f.FieldType != typeof(AudioSource)) continue;
             AudioSource source = Make<AudioSource>(f.Name, music);
             source.clip = AudioClip.Create(f.Name, 44100, 1, 44100, false);
-            source.loop = true; // the tracks loop; the game starts them itself
-            source.playOnAwake = false;
+            source.loop = true; // the tracks loop; the game starts them itself, but for the first planet's (MusicManager skips it)
+            source.playOnAwake = f.Name == "planetMusic";
             f.SetValue(music, source);
         }
         Go("VocalizationManager", null, typeof(AudioSource), typeof(VocalizationManager)).GetComponent<VocalizationManager>().voxSets =
@@ -163,6 +163,9 @@ public static partial class Scenes
         AsteroidGenerator asteroids = Make<AsteroidGenerator>("AsteroidGenerator", null);
         asteroids.asteroidPrefab = Prefab("Asteroid", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody));
         asteroids.cometPrefab = Prefab("Comet", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody), typeof(Satelite));
+        // Satelite's push (100) makes it a tenth as fast, under the orbital speed (about the square root of the sun's scale
+        // 300 to 500, at that mass): it falls to the sun
+        asteroids.cometPrefab.GetComponent<Rigidbody>().mass = 10f;
         asteroids.stardust = Make<ParticleSystem>("Stardust", null);
         asteroids.stormCloudPrefab = Trigger(Prefab("StormCloud", typeof(SphereCollider), typeof(ScaleTransition), typeof(StormCloud)));
         asteroids.stormCloudPrefab.GetComponent<ScaleTransition>().targetScale = Vector3.one * 20f;
@@ -333,6 +336,15 @@ public static partial class Scenes
         Type[] solid = { typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody) };
         planets.player = robot.hips.transform;
         planets.planetPrefab = Planet(Prefab("Planet")).gameObject;
+        foreach (Vector3 side in new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right, Vector3.forward, Vector3.back })
+        {
+            // six areas round its surface, half the planet across, four of them walked into: the planet explored
+            // (PlanetoidSetup.HitCheckpoint); out of the raycasts, as its bubbles
+            GameObject checkpoint = Trigger(Go("Checkpoint", planets.planetPrefab, typeof(SphereCollider), typeof(PlanetCheckpoint)));
+            checkpoint.transform.localPosition = side * 0.5f;
+            checkpoint.GetComponent<SphereCollider>().radius = 0.25f;
+            checkpoint.layer = 2;
+        }
         planets.craterPrefab = Trigger(Prefab("Crater", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody), typeof(Crater)));
         planets.fuelPrefab = Prefab("Fuel", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(FuelCell));
         planets.fuelPrefab.GetComponent<SphereCollider>().isTrigger = true;
@@ -361,10 +373,12 @@ public static partial class Scenes
         planets.magnetSapperPrefab.GetComponent<SphereCollider>().isTrigger = true;
         Go("Model", planets.magnetSapperPrefab, typeof(MeshFilter), typeof(MeshRenderer));
         planets.tankPrefab = Prefab("Tank", typeof(BoxCollider), typeof(Rigidbody), typeof(Tank));
+        planets.tankPrefab.GetComponent<Rigidbody>().isKinematic = true; // held until it engages the robot (Tank)
         Tank tank = planets.tankPrefab.GetComponent<Tank>();
         Go("TankBody", tank, typeof(MeshFilter), typeof(MeshRenderer));
         tank.gun = Go("TankHead", tank, typeof(MeshFilter), typeof(MeshRenderer)).transform;
         tank.gunTip = Go("GunTip", tank.gun).transform;
+        Go("MuzzleFlash", tank.gunTip, typeof(ParticleSystem)); // played as it fires
         planets.boatPrefab = Prefab("Boat", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(Boat));
         Boat boat = planets.boatPrefab.GetComponent<Boat>();
         boat.turret = Go("Turret", boat, typeof(MeshFilter), typeof(MeshRenderer));
@@ -386,6 +400,7 @@ public static partial class Scenes
         GameObject fire = Trigger(Prefab("BuildingFire", typeof(SphereCollider), typeof(HO_BuildingFire)));
         fire.GetComponent<HO_BuildingFire>().flameParticles = Prefab("Flames", typeof(ParticleSystem));
         GameObject forest = Trigger(Prefab("ForestFire", typeof(SphereCollider), typeof(HO_ForestFire)));
+        forest.GetComponent<SphereCollider>().radius = 10f; // its forest's bubble, where it is set (PlanetoidSetup)
         forest.GetComponent<HO_ForestFire>().fireParticle = Prefab("Fire", typeof(ParticleSystem), typeof(BurningTree));
         GameObject storm = Trigger(Prefab("LightningStorm", typeof(SphereCollider), typeof(HO_LightningStorm)));
         storm.GetComponent<HO_LightningStorm>().hardCollider = Solid(storm);
@@ -457,6 +472,7 @@ public static partial class Scenes
         robot.spotLight = Go("SpotLight", robot).transform;
         robot.splashParticles = Go("Splash", robot, typeof(ParticleSystem));
         robot.miniShockwavePrefab = Trigger(Prefab("MiniShockwave", typeof(ParticleSystem), typeof(SphereCollider), typeof(Rigidbody), typeof(Shockwave)));
+        robot.miniShockwavePrefab.GetComponent<Shockwave>().maxSize = 8f; // as far as a footstep's wave spreads on water (WaterWave)
         robot.landingExplosionPrefab = Prefab("LandingExplosion", typeof(ParticleSystem));
         Go("Rubble", robot.landingExplosionPrefab, typeof(MeshRenderer));
         robot.takeoffExplosionPrefab = Prefab("TakeoffExplosion", typeof(ParticleSystem));
@@ -535,13 +551,16 @@ public static partial class Scenes
         return c;
     }
 
-    // What the robot says: each list of thoughts holds one, its tag the list's name (an array of lists holds nine)
+    // What the robot says: each list of thoughts holds one, its tag the list's name; an array of lists holds as many as
+    // the game reads: three clones' defeats (SystemManager opens the homeworld at three), the watcher's five closing
+    // lines (EnemyHomeworld), otherwise one a story chapter (storyResponses)
     static void Lists(object o)
     {
         foreach (FieldInfo f in o.GetType().GetFields())
         {
+            int count = f.Name == "cloneDefeatedDialog" ? 3 : f.Name == "finalWatcherDialog" ? 5 : StoryManager.chapterCount;
             if (f.FieldType == typeof(NarrativeThoughtList)) f.SetValue(o, List(f.Name));
-            if (f.FieldType == typeof(NarrativeThoughtList[])) f.SetValue(o, Array.ConvertAll(new int[9], i => List(f.Name)));
+            if (f.FieldType == typeof(NarrativeThoughtList[])) f.SetValue(o, Array.ConvertAll(new int[count], i => List(f.Name)));
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -96,12 +97,13 @@ public class HeroTests : GameTest
         Until(() => robot.canBoost, 200);
         Assert.Contains("M_SunDive", Steam("achievements.txt"));
 
-        Satelite comet = UnityEngine.Object.FindObjectOfType<Satelite>();
-        Vector3 at = center + (comet.transform.position - center).normalized * (radius - 1f);
-        comet.transform.position = at;
-        Run("wait 3");
-        Assert.True(comet != null);
-        Assert.True(Vector3.Distance(at, sun.sunSpray.transform.position) < 5f);
+        // the comets fall round the sun: one that reaches it bursts in its spray
+        Satelite[] comets = UnityEngine.Object.FindObjectsOfType<Satelite>();
+        Func<Satelite> inSun = () => comets.FirstOrDefault(c => c != null && Vector3.Distance(c.transform.position, center) < radius);
+        Until(() => inSun() != null, 1500);
+        Satelite comet = inSun();
+        Run("wait 1");
+        Assert.True(Vector3.Distance(comet.transform.position, sun.sunSpray.transform.position) < 5f);
         Until(() => comet == null, 30);
         Assert.Empty(Engine.Exceptions);
     }
@@ -275,6 +277,7 @@ public class HeroTests : GameTest
         Warp();
         PlanetoidSetup planet = LandOn(0);
         WalkControl robot = WalkControl.Instance;
+        planet.GetComponentInChildren<PlanetCloud>().cloudSize = 20f; // the cloud the storm takes, one big enough for it
         foreach (GameObject prefab in new[] { prefabs[0], prefabs[1], prefabs[3] })
         {
             PlanetGenerator.Instance.heroOpportunityPrefabs = new[] { prefab };
@@ -302,6 +305,7 @@ public class HeroTests : GameTest
         // the building fire: a stomp's shockwave brings the burning building down
         HO_BuildingFire fire = planet.GetComponentInChildren<HO_BuildingFire>();
         BuildingBase building = fire.GetComponentInParent<BuildingBase>();
+        int fallen = planet.buildingsDestroyed;
         Intro(fire);
         Run("press Right");
         Until(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
@@ -310,15 +314,13 @@ public class HeroTests : GameTest
         Assert.True(fire == null);
         Done(fire, null);
         Assert.True(building == null);
-        Assert.Equal(1, planet.buildingsDestroyed);
+        Assert.True(planet.buildingsDestroyed > fallen); // with its neighbours in the shockwave's reach
 
-        // the forest fire: a tree of its forest catches fire; the burning trees uprooted (the stomp's message), it ends
+        // the forest fire: the trees of its forest caught fire as the planet came near; the burning trees uprooted (the
+        // stomp's message), it ends
         HO_ForestFire forest = planet.GetComponentInChildren<HO_ForestFire>();
-        Tree tree = planet.GetComponentsInChildren<Tree>().First(t => t.GetComponent<HingeJoint>() != null);
-        tree.transform.position = forest.transform.position;
-        Run("wait 2");
-        Assert.NotNull(tree.GetComponentInChildren<BurningTree>());
-        Intro(forest);
+        Tree tree = planet.GetComponentInChildren<BurningTree>().GetComponentInParent<Tree>();
+        if (!forest.introPlayed) Intro(forest); // unless the robot came down in its forest and remarked on it then
         foreach (BurningTree burning in planet.GetComponentsInChildren<BurningTree>())
         {
             burning.transform.parent.SendMessage("Shockwave", new Shockwave.ShockwaveType(robot.feet[0]));

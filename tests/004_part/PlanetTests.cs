@@ -64,9 +64,9 @@ public class PlanetTests : GameTest
         return robot.GetComponent<PlayerColour>().materials[0].GetColor("_Color2");
     }
 
-    // off the first planet, through a warp (as a wormhole starts it) to a new system, and into the atmosphere of its
-    // nearest planet: the robot is put there whole, as the stick would steer it (no joints hold its parts together and
-    // the placeholders don't fly)
+    // off the first planet, flown through its wormhole (the scan turns the camera to it, the boost flies the way it
+    // looks) to a new system, and into the atmosphere of its nearest planet: the robot is put there whole, as the
+    // stick would steer it (no joints hold its parts together and the placeholders don't fly)
     static PlanetoidSetup LandOnNewPlanet(WalkControl robot)
     {
         ResourceManager.Instance.AddFuel(9f);
@@ -74,8 +74,11 @@ public class PlanetTests : GameTest
         Until(() => robot.landedPlanet == null, 200);
         Engine.Run(60);
         Pad.SetAxis("R2", 0f);
-        SystemManager.Instance.InitiateWarp(SystemManager.WarpType.Standard);
-        Engine.Frame();
+        Pad.PressButton("R3");
+        Engine.Run(120);
+        Pad.SetAxis("R2", 1f);
+        Until(() => SystemManager.isWarping, 1500);
+        Pad.SetAxis("R2", 0f);
         Until(() => !SystemManager.isWarping, 3000);
         PlanetoidSetup planet = null;
         foreach (PlanetoidSetup p in UnityEngine.Object.FindObjectsOfType<PlanetoidSetup>())
@@ -125,6 +128,15 @@ public class PlanetTests : GameTest
         Engine.Run(5);
         Assert.True(cells[0] == null);
         Assert.Equal(1f, ResourceManager.Instance.GetFuelLevel(), 3);
+
+        // walked about the planet (put where its walk would take it): four of its sides reached, it is explored
+        foreach (Vector3 side in new[] { Vector3.up, Vector3.right, Vector3.down, Vector3.left })
+        {
+            Vector3 up = planet.transform.TransformDirection(side);
+            Put(planet.transform.position + up * (planet.transform.localScale.x / 2f + 3f), up);
+            Engine.Run(3);
+        }
+        Until(() => Said() == Localization.GetString("planetExploredEarly"), 300);
     }
 
     [Fact]
@@ -206,9 +218,6 @@ public class PlanetTests : GameTest
 
         // a comet (as the asteroid generator puts them round the sun) that the robot flies into fills the fuel
         GameObject comet = UnityEngine.Object.Instantiate(AsteroidGenerator.Instance.cometPrefab, robot.hips.transform.position, Quaternion.identity);
-        Engine.Frame();
-        comet.transform.position = robot.hips.transform.position;
-        comet.GetComponent<Rigidbody>().velocity = robot.hips.GetComponent<Rigidbody>().velocity;
         Engine.Run(3);
         Assert.True(comet == null);
         Assert.Equal(1f, ResourceManager.Instance.GetFuelLevel());
@@ -254,19 +263,22 @@ public class PlanetTests : GameTest
         Dismiss();
         PlanetGenerator props = PlanetGenerator.Instance;
 
-        // the stomp's shockwave uproots trees, fells buildings and wrecks tanks where it rises
+        // the stomp's shockwave uproots trees, fells buildings and wrecks tanks that stand near (a tank by the landing
+        // may have been stepped on)
+        int tanks = Stat(StatsManager.StatType.TanksDestroyed);
         Pad.PressButton("Left");
         Until(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
         GameObject shockwave = UnityEngine.Object.FindObjectOfType<Shockwave>().gameObject;
         Tree tree = Bring<Tree>(planet, props.treePrefab, shockwave);
         BuildingDummy building = Bring<BuildingDummy>(planet, null, shockwave);
         Tank tank = Bring<Tank>(planet, props.tankPrefab, shockwave);
+        foreach (Component prop in new Component[] { tree, building, tank }) prop.transform.position += robot.hips.transform.forward * 3f;
         Engine.Run(150);
         Assert.True(tree == null && building == null && tank == null);
         Assert.Equal(1, Stat(StatsManager.StatType.TreesDestroyed));
         Assert.Equal(1, Stat(StatsManager.StatType.BuildingsDestroyed));
         Assert.Equal(1, planet.buildingsDestroyed);
-        Assert.Equal(1, Stat(StatsManager.StatType.TanksDestroyed));
+        Assert.Equal(tanks + 1, Stat(StatsManager.StatType.TanksDestroyed));
         Dismiss();
 
         // what the robot's body runs into: a drone (it falls to the ground), a crystal, an escape pod (it tumbles

@@ -212,6 +212,7 @@ public class StoryTests : GameTest
         StartGame("ReturnGame:1", "TutorialComplete:1", "uiScale:100");
         MusicManager music = MusicManager.Instance;
         float level;
+        Assert.True(music.planetMusic.isPlaying); // the first planet's track, from the start
         Launch();
         Assert.True(music.spaceMusic.isPlaying);
         Run("wait 120");

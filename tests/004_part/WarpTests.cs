@@ -146,6 +146,12 @@ public class WarpTests : GameTest
         Vector3 over = world.transform.position + up * 0.6f;
         PlaceRobot(over);
         Until(() => WalkControl.Instance.readyToWalk && WalkControl.Instance.landedPlanet != null && !RobotThoughts.waitForDialog, 1200, "press Cross; wait 2");
+        EnemyFactoryProp pad = world.GetComponentsInChildren<EnemyFactoryProp>().First(p => p.recharger);
+        float fuel = ResourceManager.Instance.GetFuelLevel();
+        PlaceRobot(pad.transform.position); // stood on, a recharge pad refuels the robot
+        Run("wait 30");
+        Assert.True(ResourceManager.Instance.GetFuelLevel() > fuel);
+        Assert.True(pad.chargeGlow.isPlaying);
         Stomp(targets[0]);
         Assert.Equal(1, world.criticalHits);
         Assert.Null(WalkControl.Instance.landedPlanet);
