@@ -26,11 +26,11 @@ public static partial class Scenes
         for (int i = 1; i <= 3; i++) Go(i + "Credit", home.creditsParent, typeof(Animator));
         home.targetProp = FactoryProp("Target");
         home.targetProp.GetComponent<EnemyFactoryProp>().criticalHit = true;
-        GameObject pad = FactoryProp("RechargePad"); // stood on, it refuels the robot
-        pad.GetComponent<EnemyFactoryProp>().recharger = true;
-        pad.GetComponent<EnemyFactoryProp>().destroyOnContact = false;
-        pad.GetComponent<EnemyFactoryProp>().chargeGlow = Go("ChargeGlow", pad, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-        home.rareProps = new[] { FactoryProp("Rare"), pad };
+        EnemyFactoryProp pad = FactoryProp("RechargePad").GetComponent<EnemyFactoryProp>(); // stood on, it refuels the robot
+        pad.recharger = true;
+        pad.destroyOnContact = false;
+        pad.chargeGlow = Make<ParticleSystem>("ChargeGlow", pad);
+        home.rareProps = new[] { FactoryProp("Rare"), pad.gameObject };
         home.genericProps = new[] { FactoryProp("Generic") };
 
         // the clone of the robot that the monsters send: a monster built as MonsterGenerator builds one
