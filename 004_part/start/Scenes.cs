@@ -181,6 +181,8 @@ public static partial class Scenes
                 if (f.FieldType == typeof(float)) f.SetValue(type, 1f);
             }
             type.name = type == system.nonCombatPlanet ? "Peaceful planet" : "Defended planet";
+            type.buildingMin = 10; type.buildingMax = 20; // an escape pod a ten buildings (PlanetoidSetup)
+            type.hasTrain = type != system.nonCombatPlanet;
         }
         WorldSpaceUIManager labels = Make<WorldSpaceUIManager>("WorldSpaceUI", null);
         labels.scanWave = Make<ParticleSystem>("ScanWave", labels);
@@ -392,6 +394,7 @@ public static partial class Scenes
         ship.missilePrefab = Prefab("Missile", typeof(MeshFilter), typeof(MeshRenderer), typeof(CapsuleCollider), typeof(Rigidbody), typeof(MissileRocket));
         ship.shipLazerPrefab = Prefab("ShipLazer", typeof(LineRenderer));
         planets.escapePodPrefab = Prefab("EscapePod", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(EscapePod));
+        planets.escapePodPrefab.GetComponent<Rigidbody>().isKinematic = true; // held until it launches (EscapePod)
         planets.planetShatterPrefab = Prefab("PlanetShatter", typeof(ParticleSystem));
         planets.humanPrefab = Prefab("Human", solid);
         GameObject pile = Trigger(Prefab("BoulderPile", typeof(SphereCollider), typeof(HO_BoulderPile)));

@@ -122,6 +122,7 @@ public class HeroTests : GameTest
             monster.gravDir = q * monster.gravDir;
             Run("wait 2");
         }
+        Until(() => ConflictManager.Instance.conflictActive, 300); // it steps up to the robot
     }
 
     // Cross through the intro's thoughts and notes until the lasers lock, then the first challenge shows

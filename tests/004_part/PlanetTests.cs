@@ -281,8 +281,9 @@ public class PlanetTests : GameTest
         Assert.Equal(tanks + 1, Stat(StatsManager.StatType.TanksDestroyed));
         Dismiss();
 
-        // what the robot's body runs into: a drone (it falls to the ground), a crystal, an escape pod (it tumbles
-        // down: put on the ground), a dome; a tank's shell; and a boat, by the wave of a deep footstep
+        // what the robot's body runs into: a drone (it falls to the ground), a crystal, an escape pod (it takes off
+        // as the robot comes near; hit, it tumbles down: put on the ground), a dome; a tank's shell; and a boat, by the
+        // wave of a deep footstep
         Boat boat = Bring<Boat>(planet, props.boatPrefab, robot.feet[0]);
         boat.transform.position += (robot.feet[0].transform.position - robot.hips.transform.position).normalized * 3f;
         UnityEngine.Object.Instantiate(robot.wavePrefab, boat.transform.position, Quaternion.identity).GetComponent<WaterWave>().PlayWave();
@@ -290,7 +291,11 @@ public class PlanetTests : GameTest
         Crystal crystal = Bring<Crystal>(planet, props.crystalPrefab, robot.hips);
         Engine.Run(5);
         EscapePod pod = Bring<EscapePod>(planet, props.escapePodPrefab, robot.hips);
+        pod.transform.position = robot.feetCenter;
         DomeBuilding dome = Bring<DomeBuilding>(planet, props.observatoryPrefab, robot.head);
+        Engine.Run(5);
+        Assert.True(pod.isLaunched); // the robot near, it takes off
+        pod.transform.position = robot.hips.transform.position;
         Engine.Run(5);
         Assert.True(pod.crashed);
         pod.transform.position = robot.feet[0].transform.position;

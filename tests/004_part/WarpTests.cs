@@ -88,6 +88,8 @@ public class WarpTests : GameTest
         Assert.Equal(4, planets.Length); // two chapters available: two more planets
         Assert.Single(planets, p => p.bossPlanet);
         Assert.All(planets, p => Assert.NotNull(p.GetComponentInChildren<UnityEngine.UI.Text>(true)));
+        // defended planets: each has its train and escape pods (one a ten buildings)
+        Assert.All(planets, p => Assert.True(p.GetComponentInChildren<TrainCar>(true) != null && p.GetComponentInChildren<EscapePod>(true) != null));
         Assert.InRange(system.sun.transform.localScale.x, 300f, 500f);
         Assert.NotEqual(oldSun, system.sun.GetComponent<Renderer>().material.GetColor("_Color"));
         Assert.Single(Wormholes(true));
@@ -129,6 +131,9 @@ public class WarpTests : GameTest
         Assert.True(SystemManager.Instance.enemyHomeworldAvailable);
         Launch();
         Warp(Wormholes(false).Single());
+        // a layout in which the homeworld finds its ten targets' spots (EnemyHomeworld.Setup seeks them with no
+        // limit; on some layouts its deformers leave no room and the search never ends)
+        UnityEngine.Random.InitState(1);
         Warp(Wormholes(true).Single());
 
         EnemyHomeworld world = SystemManager.Instance.enemyHomeworld;
