@@ -424,7 +424,10 @@ public static partial class Scenes
         MonsterKit(roots.Find(g => g.name == "MonsterGenerator").GetComponent<MonsterGenerator>());
         TrainManager trains = roots.Find(g => g.name == "TrainManager").GetComponent<TrainManager>();
         trains.trackPrefab = Trigger(Prefab("Track", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(TrainTrackSegment)));
-        Go("Next", trains.trackPrefab);
+        BoxCollider rail = trains.trackPrefab.GetComponent<BoxCollider>(); // a segment 3.5 units long (TrainManager)
+        rail.center = new Vector3(0f, 0f, 1.75f);
+        rail.size = new Vector3(1f, 1f, 3.5f);
+        Go("Next", trains.trackPrefab).transform.localPosition = Vector3.forward * 3.5f; // where the next segment joins
         trains.trainCarPrefab = Trigger(Prefab("TrainCar", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(TrainCar)));
     }
 

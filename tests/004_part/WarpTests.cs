@@ -90,6 +90,7 @@ public class WarpTests : GameTest
         Assert.All(planets, p => Assert.NotNull(p.GetComponentInChildren<UnityEngine.UI.Text>(true)));
         // defended planets: each has its train and escape pods (one a ten buildings)
         Assert.All(planets, p => Assert.True(p.GetComponentInChildren<TrainCar>(true) != null && p.GetComponentInChildren<EscapePod>(true) != null));
+        Assert.DoesNotContain("The track has been broken!", Engine.Logged); // the trains run their whole tracks
         Assert.InRange(system.sun.transform.localScale.x, 300f, 500f);
         Assert.NotEqual(oldSun, system.sun.GetComponent<Renderer>().material.GetColor("_Color"));
         Assert.Single(Wormholes(true));
