@@ -395,6 +395,7 @@ public static partial class Scenes
         ship.shipLazerPrefab = Prefab("ShipLazer", typeof(LineRenderer));
         planets.escapePodPrefab = Prefab("EscapePod", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(EscapePod));
         planets.escapePodPrefab.GetComponent<Rigidbody>().isKinematic = true; // held until it launches (EscapePod)
+        planets.escapePodPrefab.GetComponent<EscapePod>().proxToLaunch = 5f; // from the hips (feetCenter), 3.5 over the feet
         planets.planetShatterPrefab = Prefab("PlanetShatter", typeof(ParticleSystem));
         planets.humanPrefab = Prefab("Human", solid);
         GameObject pile = Trigger(Prefab("BoulderPile", typeof(SphereCollider), typeof(HO_BoulderPile)));

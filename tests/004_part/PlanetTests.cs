@@ -290,8 +290,7 @@ public class PlanetTests : GameTest
         Drone drone = Bring<Drone>(planet, props.dronePrefab, robot.upperBody);
         Crystal crystal = Bring<Crystal>(planet, props.crystalPrefab, robot.hips);
         Engine.Run(5);
-        EscapePod pod = Bring<EscapePod>(planet, props.escapePodPrefab, robot.hips);
-        pod.transform.position = robot.feetCenter;
+        EscapePod pod = Bring<EscapePod>(planet, props.escapePodPrefab, robot.feet[0]);
         DomeBuilding dome = Bring<DomeBuilding>(planet, props.observatoryPrefab, robot.head);
         Engine.Run(5);
         Assert.True(pod.isLaunched); // the robot near, it takes off
