@@ -348,6 +348,7 @@ public static partial class Scenes
             checkpoint.layer = 2;
         }
         planets.craterPrefab = Trigger(Prefab("Crater", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(Rigidbody), typeof(Crater)));
+        planets.craterPrefab.GetComponent<SphereCollider>().radius = 5f; // as far as the ground caves in (TerrainDeformation's craterSize)
         planets.fuelPrefab = Prefab("Fuel", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(FuelCell));
         planets.fuelPrefab.GetComponent<SphereCollider>().isTrigger = true;
         planets.treePrefab = Prefab("Tree", typeof(CapsuleCollider), typeof(Rigidbody), typeof(HingeJoint), typeof(Tree));
