@@ -85,4 +85,15 @@ public abstract class GameTest : IDisposable
             parts[i].velocity = Vector3.zero;
         }
     }
+
+    // Flown down to the planet over the point `up` of its centre, as the stick would steer it: put outside the
+    // atmosphere, then inside it, where it lands
+    protected static void FlyDownTo(PlanetoidSetup planet, Vector3 up)
+    {
+        foreach (float height in new[] { 2f, 0.7f })
+        {
+            Put(planet.transform.position + up * planet.transform.localScale.x * height, up);
+            Engine.Frame();
+        }
+    }
 }

@@ -89,11 +89,7 @@ public class PlanetTests : GameTest
             }
         }
         Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
-        foreach (float height in new[] { 2f, 0.7f })
-        {
-            Put(planet.transform.position + up * planet.transform.localScale.x * height, up);
-            Engine.Frame();
-        }
+        FlyDownTo(planet, up);
         Until(() => robot.landedPlanet == planet.gameObject, 5);
         Until(() => robot.readyToWalk, 300);
         return planet;

@@ -103,12 +103,7 @@ public class WarpTests : GameTest
         // landed by a defended planet's track (put down as the stick would steer it), the robot takes off: the
         // takeoff's crater breaks the track, and the train runs off where it broke
         PlanetoidSetup planet = planets.First(p => !p.bossPlanet);
-        Vector3 up = (planet.GetComponentInChildren<TrainTrackSegment>(true).transform.position - planet.transform.position).normalized;
-        foreach (float height in new[] { 2f, 0.7f })
-        {
-            Put(planet.transform.position + up * planet.transform.localScale.x * height, up);
-            Run("wait 1");
-        }
+        FlyDownTo(planet, (planet.GetComponentInChildren<TrainTrackSegment>(true).transform.position - planet.transform.position).normalized);
         Until(() => WalkControl.Instance.readyToWalk, 300);
         Launch();
         Assert.Contains("Train track hit by crater shockwave", Engine.Logged);
