@@ -400,14 +400,17 @@ public static partial class Scenes
         planets.planetShatterPrefab = Prefab("PlanetShatter", typeof(ParticleSystem));
         planets.humanPrefab = Prefab("Human", solid);
         GameObject pile = Trigger(Prefab("BoulderPile", typeof(SphereCollider), typeof(HO_BoulderPile)));
+        pile.GetComponent<SphereCollider>().radius = 2f; // the ground it takes, the room it is set in (HO_BoulderPile)
         pile.GetComponent<HO_BoulderPile>().centerCollider = Solid(pile);
         Go("Boulder", pile, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Rigidbody), typeof(BoulderBall)).GetComponent<Rigidbody>().isKinematic = true;
         GameObject fire = Trigger(Prefab("BuildingFire", typeof(SphereCollider), typeof(HO_BuildingFire)));
+        fire.GetComponent<SphereCollider>().radius = 0.75f; // its building's plot, the room a building is set in (PlanetoidSetup)
         fire.GetComponent<HO_BuildingFire>().flameParticles = Prefab("Flames", typeof(ParticleSystem));
         GameObject forest = Trigger(Prefab("ForestFire", typeof(SphereCollider), typeof(HO_ForestFire)));
         forest.GetComponent<SphereCollider>().radius = 10f; // its forest's bubble, where it is set (PlanetoidSetup)
         forest.GetComponent<HO_ForestFire>().fireParticle = Prefab("Fire", typeof(ParticleSystem), typeof(BurningTree));
         GameObject storm = Trigger(Prefab("LightningStorm", typeof(SphereCollider), typeof(HO_LightningStorm)));
+        storm.GetComponent<SphereCollider>().radius = 4f; // its cloud's spread, down to the ground under it (PlanetCloud, SpawnClouds)
         storm.GetComponent<HO_LightningStorm>().hardCollider = Solid(storm);
         planets.heroOpportunityPrefabs = new[] { pile, fire, forest, storm };
         string[] names = { "ho_boulder", "ho_building", "ho_forest", "ho_storm" };
