@@ -1,6 +1,8 @@
 // Stand-in for Unity's physics, detection only: colliders' world shapes (sphere, box, capsule, mesh triangles),
 // Physics.Raycast/RaycastAll/OverlapSphere/OverlapBox, trigger and collision Enter/Stay/Exit from overlaps each
-// fixed step, Rigidbody integrating its velocity and forces. Nothing pushes anything apart; joints hold settings only.
+// fixed step, Rigidbody integrating its velocity and forces. Nothing pushes anything apart. Joints hold their bodies
+// together: each fixed step a joint's follower is carried to where the joint holds it (see Joint), with no limits,
+// springs or breaking.
 using System;
 using System.Collections.Generic;
 
@@ -51,8 +53,10 @@ namespace UnityEngine
         public RigidbodyConstraints constraints;
         public CollisionDetectionMode collisionDetectionMode;
         internal Vector3 accel, angAccel;
-        internal bool sleeping, moveTo;
-        internal Vector3 target;
+        internal bool sleeping, moveTo, placed;
+        internal Vector3 target, before;
+        // held still for the joints this step: kinematic, or placed by MovePosition
+        internal bool Still { get { return isKinematic || placed; } }
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
@@ -100,6 +104,8 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
+            before = transform.position;
+            placed = moveTo;
             if (isKinematic || sleeping)
             {
                 if (moveTo) transform.position = target;
@@ -266,16 +272,50 @@ namespace UnityEngine
         }
     }
 
-    // Joints: no constraint is simulated; they keep their settings and their connected body.
     [Serializable]
     public struct SoftJointLimit { public float limit, bounciness; }
     [Serializable]
     public struct SoftJointLimitSpring { public float spring, damper; }
+    // A joint holds its body to its connected body, or to the world point connectedAnchor where it has none: the two
+    // anchors meet (with autoConfigureConnectedAnchor, connectedAnchor is taken from where they stand at the first
+    // step) and the body keeps the rotation it then had relative to the connected body. One side follows the other:
+    // a still body (kinematic, or placed by MovePosition) stays put; else the side fewer joints away from a still body
+    // or the world leads, and between equals the connected body. A destroyed joint holds nothing.
     public class Joint : Component
     {
         public Rigidbody connectedBody;
         public Vector3 anchor, connectedAnchor, axis = Vector3.right;
         public bool enablePreprocessing = true, autoConfigureConnectedAnchor = true;
+        [NonSerialized] bool set;
+        [NonSerialized] Quaternion relative; // the body's rotation in the connected body's
+
+        internal Rigidbody body { get { return GetComponent<Rigidbody>(); } }
+
+        internal void Begin()
+        {
+            if (set) return;
+            set = true;
+            Transform a = transform, b = connectedBody == null ? null : connectedBody.transform;
+            Vector3 at = a.TransformPoint(anchor);
+            if (autoConfigureConnectedAnchor) connectedAnchor = b == null ? at : b.InverseTransformPoint(at);
+            relative = Quaternion.Inverse(b == null ? Quaternion.identity : b.rotation) * a.rotation;
+        }
+
+        // The rotation the follower (the body, or else the connected body) takes, and the world point its anchor meets
+        internal void Target(bool bodyFollows, out Quaternion rotation, out Vector3 point)
+        {
+            Transform a = transform, b = connectedBody == null ? null : connectedBody.transform;
+            if (bodyFollows)
+            {
+                rotation = (b == null ? Quaternion.identity : b.rotation) * relative;
+                point = b == null ? connectedAnchor : b.TransformPoint(connectedAnchor);
+            }
+            else
+            {
+                rotation = a.rotation * Quaternion.Inverse(relative);
+                point = a.TransformPoint(anchor);
+            }
+        }
     }
     public class CharacterJoint : Joint
     {
@@ -385,9 +425,15 @@ namespace UnityEngine
         // ---- the fixed step: move bodies, then report what touches ----
         internal static void Step(float dt)
         {
+            List<Joint> joints = new List<Joint>();
             foreach (GameObject g in Engine.SceneObjects())
                 if (g.activeInHierarchy)
-                    foreach (Component c in g.components.ToArray()) if (c is Rigidbody && !c.destroyed) ((Rigidbody)c).Step(dt);
+                    foreach (Component c in g.components.ToArray())
+                    {
+                        if (c is Rigidbody && !c.destroyed) ((Rigidbody)c).Step(dt);
+                        if (c is Joint && !c.destroyed && ((Joint)c).body != null) joints.Add((Joint)c);
+                    }
+            Hold(joints.FindAll(j => (object)j.connectedBody == null || j.connectedBody != null && j.connectedBody.gameObject.activeInHierarchy), dt);
 
             List<Collider> all = Colliders();
             int n = all.Count;
@@ -424,6 +470,74 @@ namespace UnityEngine
                 if (!now.ContainsKey(kv.Key) && kv.Value.a.Live && kv.Value.b.Live)
                     Report(kv.Value.a, kv.Value.b, kv.Value.trigger, "Exit", Vector3.zero, Vector3.zero);
             touching = now;
+        }
+
+        // Carries each joint's follower to where its joints hold it, leaders first: levels count the joints from a still
+        // body (0) or the world (1), else from a body that no joint of its own holds (0)
+        static void Hold(List<Joint> joints, float dt)
+        {
+            Dictionary<Rigidbody, List<Joint>> links = new Dictionary<Rigidbody, List<Joint>>();
+            Dictionary<Rigidbody, int> level = new Dictionary<Rigidbody, int>();
+            Queue<Rigidbody> next = new Queue<Rigidbody>();
+            foreach (Joint j in joints)
+            {
+                j.Begin();
+                foreach (Rigidbody r in new[] { j.body, j.connectedBody })
+                {
+                    if (r == null) continue;
+                    if (!links.ContainsKey(r)) links[r] = new List<Joint>();
+                    links[r].Add(j);
+                }
+            }
+            Func<Rigidbody, int, bool> seed = (r, l) => { if (level.ContainsKey(r)) return false; level[r] = l; next.Enqueue(r); return true; };
+            Action spread = () =>
+            {
+                while (next.Count > 0)
+                {
+                    Rigidbody r = next.Dequeue();
+                    foreach (Joint j in links[r])
+                        seed(j.body == r ? j.connectedBody ?? r : j.body, level[r] + 1);
+                }
+            };
+            foreach (Rigidbody r in links.Keys) if (r.Still) seed(r, 0);
+            foreach (Joint j in joints) if (j.connectedBody == null) seed(j.body, 1);
+            spread();
+            foreach (Rigidbody r in links.Keys) if (!links[r].Exists(j => j.body == r)) seed(r, 0);
+            spread();
+            foreach (Rigidbody r in links.Keys) if (seed(r, 0)) spread();
+
+            Dictionary<Rigidbody, List<KeyValuePair<Joint, bool>>> led = new Dictionary<Rigidbody, List<KeyValuePair<Joint, bool>>>();
+            foreach (Joint j in joints)
+            {
+                Rigidbody a = j.body, b = j.connectedBody;
+                if (a.Still && (b == null || b.Still)) continue;
+                bool bodyFollows = !a.Still && (b == null || b.Still || level[a] >= level[b]);
+                Rigidbody f = bodyFollows ? a : b;
+                if (!led.ContainsKey(f)) led[f] = new List<KeyValuePair<Joint, bool>>();
+                led[f].Add(new KeyValuePair<Joint, bool>(j, bodyFollows));
+            }
+            List<Rigidbody> followers = new List<Rigidbody>(led.Keys);
+            followers.Sort((x, y) => level[x].CompareTo(level[y]));
+            foreach (Rigidbody f in followers)
+            {
+                Quaternion mean = Quaternion.identity;
+                Vector3[] points = new Vector3[led[f].Count];
+                for (int i = 0; i < points.Length; i++)
+                {
+                    Quaternion r;
+                    led[f][i].Key.Target(led[f][i].Value, out r, out points[i]);
+                    mean = i == 0 ? r : Quaternion.Slerp(mean, r, 1f / (i + 1));
+                }
+                f.transform.rotation = mean;
+                Vector3 at = Vector3.zero;
+                for (int i = 0; i < points.Length; i++)
+                {
+                    Joint j = led[f][i].Key;
+                    at += points[i] - (f.transform.TransformPoint(led[f][i].Value ? j.anchor : j.connectedAnchor) - f.transform.position);
+                }
+                f.transform.position = at / points.Length;
+                f.velocity = (f.transform.position - f.before) / dt;
+            }
         }
 
         static bool Pair(Collider a, Collider b, out Vector3 p, out Vector3 n)
