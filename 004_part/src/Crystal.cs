@@ -38,6 +38,6 @@ public class Crystal : MonoBehaviour {
     }
 
     void OnDestroy() {
-        Destroy(GetComponentInChildren<MeshFilter>().mesh);
+        Destroy(GetComponentInChildren<MeshFilter>(true).mesh);
     }
 }

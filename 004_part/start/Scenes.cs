@@ -356,6 +356,7 @@ public static partial class Scenes
         planets.boulderPrefabs = new[] { Prefab("Boulder", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Rigidbody), typeof(BoulderBall)) };
         planets.crystalPrefab = Prefab("Crystal", typeof(BoxCollider), typeof(Rigidbody), typeof(Crystal));
         Go("CrystalModel", planets.crystalPrefab, typeof(MeshFilter), typeof(MeshRenderer));
+        Make<ParticleSystem>("Crumble", planets.crystalPrefab); // what a struck crystal crumbles into (Crystal)
         planets.partLocatorPrefab = Prefab("PartLocator", typeof(SphereCollider), typeof(PartLocator));
         Go("Model", planets.partLocatorPrefab, typeof(MeshFilter), typeof(MeshRenderer));
         planets.towerPrefab = Prefab("Tower", solid);
@@ -401,7 +402,7 @@ public static partial class Scenes
         planets.humanPrefab = Prefab("Human", solid);
         GameObject pile = Trigger(Prefab("BoulderPile", typeof(SphereCollider), typeof(HO_BoulderPile)));
         pile.GetComponent<SphereCollider>().radius = 2f; // the ground it takes, the room it is set in (HO_BoulderPile)
-        pile.GetComponent<HO_BoulderPile>().centerCollider = Solid(pile);
+        pile.GetComponent<HO_BoulderPile>().centerCollider = Solid(pile, 1.5f); // its heap of boulders, in that room
         Go("Boulder", pile, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Rigidbody), typeof(BoulderBall)).GetComponent<Rigidbody>().isKinematic = true;
         GameObject fire = Trigger(Prefab("BuildingFire", typeof(SphereCollider), typeof(HO_BuildingFire)));
         fire.GetComponent<SphereCollider>().radius = 0.75f; // its building's plot, the room a building is set in (PlanetoidSetup)
@@ -411,7 +412,7 @@ public static partial class Scenes
         forest.GetComponent<HO_ForestFire>().fireParticle = Prefab("Fire", typeof(ParticleSystem), typeof(BurningTree));
         GameObject storm = Trigger(Prefab("LightningStorm", typeof(SphereCollider), typeof(HO_LightningStorm)));
         storm.GetComponent<SphereCollider>().radius = 4f; // its cloud's spread, down to the ground under it (PlanetCloud, SpawnClouds)
-        storm.GetComponent<HO_LightningStorm>().hardCollider = Solid(storm);
+        storm.GetComponent<HO_LightningStorm>().hardCollider = Solid(storm, 2f); // its cloud's core: a storm's cloud is over 10 across, its blobs within a fifth of that
         planets.heroOpportunityPrefabs = new[] { pile, fire, forest, storm };
         string[] names = { "ho_boulder", "ho_building", "ho_forest", "ho_storm" };
         for (int i = 0; i < 4; i++)
@@ -447,9 +448,13 @@ public static partial class Scenes
             Go(name, kit, typeof(MeshFilter), typeof(MeshRenderer));
             Go(name, monsters.jointPrefab, typeof(CharacterJoint));
         }
+        // where each part attaches on its parent (else a unit under it): a body on two legs, its feet 3 under its hips
+        Dictionary<string, Vector3> at = new Dictionary<string, Vector3> { { "ArmUpperRight", new Vector3(1f, 0.5f, 0f) },
+            { "ArmUpperLeft", new Vector3(-1f, 0.5f, 0f) }, { "Head", Vector3.up }, { "LegUpperLeft", new Vector3(-0.5f, -0.5f, 0f) },
+            { "LegUpperRight", new Vector3(0.5f, -0.5f, 0f) }, { "FootLeft", Vector3.down * 1.5f }, { "FootRight", Vector3.down * 1.5f } };
         foreach (MonsterGenerator.MonsterPart part in MonsterGenerator.monsterParts)
         {
-            Go(part.partName, kit.transform.Find(part.parentName));
+            Go(part.partName, kit.transform.Find(part.parentName)).transform.localPosition = at.ContainsKey(part.partName) ? at[part.partName] : Vector3.down;
         }
     }
 
@@ -464,6 +469,9 @@ public static partial class Scenes
         robot.landedPlanet = null;
         robot.planetLayer = 1 << PlanetLayer;
         robot.hips = Part(robot, "LowerBody", Vector3.zero);
+        BoxCollider legs = robot.hips.GetComponent<BoxCollider>(); // the lower body down its legs, to a unit over the feet
+        legs.center = Vector3.down;
+        legs.size = new Vector3(1f, 3f, 1f);
         robot.upperBody = robot.body = Part(robot, "UpperBody", Vector3.up);
         robot.head = Part(robot, "Head", Vector3.up * 2f);
         Add(robot.head, typeof(RoboHead)).GetComponent<RoboHead>().sleepTarget = robot.hips.transform;
@@ -472,8 +480,16 @@ public static partial class Scenes
         robot.arms = new[] { robot.leftArm, robot.rightArm };
         robot.feet = new[] { Part(robot, "FootLeft", new Vector3(-0.5f, -3.5f, 0f)), Part(robot, "FootRight", new Vector3(0.5f, -3.5f, 0f)) };
         foreach (GameObject foot in robot.feet) Add(foot, typeof(RoboFoot));
+        // the skeleton its prefab holds: the upper body on the hips, the head and arms on the upper body, the feet on the hips
+        foreach (GameObject part in new[] { robot.upperBody, robot.head, robot.leftArm, robot.rightArm, robot.feet[0], robot.feet[1] })
+        {
+            GameObject to = part == robot.upperBody || Array.IndexOf(robot.feet, part) >= 0 ? robot.hips : robot.upperBody;
+            part.AddComponent<CharacterJoint>().connectedBody = to.GetComponent<Rigidbody>();
+        }
         robot.eyes = new[] { Go("EyeLeft", robot.head, typeof(ParticleSystem)).transform, Go("EyeRight", robot.head, typeof(ParticleSystem)).transform };
-        Trigger(Go("SpineCollider", robot.upperBody, typeof(BoxCollider)));
+        BoxCollider spine = Trigger(Go("SpineCollider", robot.upperBody, typeof(BoxCollider))).GetComponent<BoxCollider>();
+        spine.center = Vector3.down * 2.25f; // from the upper body down to where the feet stand, 4.5 under it
+        spine.size = new Vector3(1f, 5.5f, 1f);
         Trigger(Go("Sensor", robot.hips, typeof(SphereCollider), typeof(CharacterSensor))).GetComponent<SphereCollider>().radius = 8f;
         robot.mouth = Go("Mouth", robot.head).transform;
         robot.cameraPivot = Go("CameraPivot", robot, typeof(FlightCameraPivot)).transform;
@@ -555,10 +571,10 @@ public static partial class Scenes
     }
 
     // A second, solid collider on an object whose first is its trigger
-    static Collider Solid(GameObject g)
+    static Collider Solid(GameObject g, float radius)
     {
         SphereCollider c = g.AddComponent<SphereCollider>();
-        c.radius = 0.25f;
+        c.radius = radius;
         return c;
     }
 

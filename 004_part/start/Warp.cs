@@ -26,6 +26,7 @@ public static partial class Scenes
         for (int i = 1; i <= 3; i++) Go(i + "Credit", home.creditsParent, typeof(Animator));
         home.targetProp = FactoryProp("Target");
         home.targetProp.GetComponent<EnemyFactoryProp>().criticalHit = true;
+        home.targetProp.transform.localScale = new Vector3(2f, 10f, 2f); // a tower up to the robot's body, 3.5 over its feet and more
         EnemyFactoryProp pad = FactoryProp("RechargePad").GetComponent<EnemyFactoryProp>(); // stood on, it refuels the robot
         pad.recharger = true;
         pad.destroyOnContact = false;
@@ -57,7 +58,7 @@ public static partial class Scenes
         end.credits = Array.ConvertAll(new int[3], i => Make<CanvasGroup>("Credits", ui));
         foreach (CanvasGroup group in new[] { end.blackScreen, end.credits[0], end.credits[1], end.credits[2] }) group.alpha = 0f;
         for (int i = 0; i < 3; i++) Make<Text>("Text", end.credits[i]).text = Localization.GetString("credits_" + i);
-        CharacterJoint[] joints = Array.ConvertAll(new[] { robot.leftArm, robot.rightArm, robot.head }, g => g.AddComponent<CharacterJoint>());
+        CharacterJoint[] joints = Array.ConvertAll(new[] { robot.leftArm, robot.rightArm, robot.head }, g => g.GetComponent<CharacterJoint>());
         robot.selfDestructJointSets = new[] { new WalkControl.SelfDestructJointSet { joints = joints } };
     }
 
