@@ -68,7 +68,7 @@ public abstract class GameTest : IDisposable
     static Vector3 shapeUp;
 
     // Moves the robot, upright to `up`, with its hips at the point and at rest: the parts at their places around the
-    // hips as they stood at the first call (no joints hold them together in flight here)
+    // hips as they stood at the first call
     protected static void Put(Vector3 at, Vector3 up)
     {
         Rigidbody[] parts = WalkControl.Instance.GetComponentsInChildren<Rigidbody>();

@@ -13,6 +13,7 @@ public class HeroTests : GameTest
     public HeroTests()
     {
         SystemManager.quickLoad = true; // a fresh launch: the game clears it after its first load
+        SystemManager.isInit = true; // as at launch: left cleared by an earlier game, the title makes its stars slower
     }
 
     // A returning game, landed on the first planet and ready to walk
@@ -108,21 +109,17 @@ public class HeroTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The monster comes up to the robot from beyond its sensor, turned about its planet as its walk would bring it (no
-    // joints carry its body here)
+    // The monster, turned about its planet to beyond the robot's sensor as its walk round the planet would bring it,
+    // walks up to the robot
     static void Approach(Monster monster)
     {
         Transform hips = WalkControl.Instance.hips.transform, body = monster.transform.Find("UpperBody");
         Vector3 c = monster.homePlanet.transform.position;
-        foreach (float distance in new[] { 30f, 5f })
-        {
-            Quaternion q = Quaternion.FromToRotation(body.position - c, hips.position + hips.forward * distance - c);
-            monster.transform.position = c + q * (monster.transform.position - c);
-            monster.transform.rotation = q * monster.transform.rotation;
-            monster.gravDir = q * monster.gravDir;
-            Run("wait 2");
-        }
-        Until(() => ConflictManager.Instance.conflictActive, 300); // it steps up to the robot
+        Quaternion q = Quaternion.FromToRotation(body.position - c, hips.position + hips.forward * 20f - c);
+        monster.transform.position = c + q * (monster.transform.position - c);
+        monster.transform.rotation = q * monster.transform.rotation;
+        monster.gravDir = q * monster.gravDir;
+        Until(() => ConflictManager.Instance.conflictActive, 1500);
     }
 
     // Cross through the intro's thoughts and notes until the lasers lock, then the first challenge shows
@@ -221,7 +218,8 @@ public class HeroTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The opportunity moved up to the robot until the robot is just inside its trigger (so clear of its solid core)
+    // The opportunity moved up to the robot until the robot is inside its trigger and clear of its solid core (by a
+    // margin, as the hips carried by the feet sway)
     static void Beside(HeroOpportunity opportunity)
     {
         Transform hips = WalkControl.Instance.hips.transform;
@@ -231,8 +229,8 @@ public class HeroTests : GameTest
         for (float t = 3f; t > 0f; t -= 0.05f)
         {
             Vector3 at = hips.position + hips.forward * t;
-            if (Physics.OverlapSphere(at, reach).Any(c => !c.isTrigger && c.GetComponentInParent<WalkControl>())
-                && !Physics.OverlapSphere(at, core).Any(c => !c.isTrigger && c.GetComponentInParent<WalkControl>()))
+            if (Physics.OverlapSphere(at, reach - 0.2f).Any(c => !c.isTrigger && c.GetComponentInParent<WalkControl>())
+                && !Physics.OverlapSphere(at, core + 0.2f).Any(c => !c.isTrigger && c.GetComponentInParent<WalkControl>()))
             {
                 opportunity.transform.position = at;
                 Run("wait 2");
@@ -254,6 +252,8 @@ public class HeroTests : GameTest
     static void Intro(HeroOpportunity opportunity)
     {
         Assert.False(opportunity.introPlayed);
+        opportunity.transform.position -= WalkControl.Instance.gravDir * 30f; // out of reach, had it been set up by the robot
+        Run("wait 2");
         Beside(opportunity);
         Assert.True(opportunity.introPlayed);
         opportunity.transform.position -= WalkControl.Instance.gravDir * 30f; // the robot walks on
@@ -275,6 +275,9 @@ public class HeroTests : GameTest
         Landed();
         GameObject[] prefabs = PlanetGenerator.Instance.heroOpportunityPrefabs;
         PlanetGenerator.Instance.heroOpportunityPrefabs = new[] { prefabs[2] };
+        // a layout in which the planet holds a cloud, a forest fire and a building clear of the robot's landing (on
+        // some the robot, bumped by the boulders, knocks down the burning building before its turn)
+        UnityEngine.Random.InitState(5);
         Warp();
         PlanetoidSetup planet = LandOn(0);
         WalkControl robot = WalkControl.Instance;

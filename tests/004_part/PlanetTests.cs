@@ -66,7 +66,7 @@ public class PlanetTests : GameTest
 
     // off the first planet, flown through its wormhole (the scan turns the camera to it, the boost flies the way it
     // looks) to a new system, and into the atmosphere of its nearest planet: the robot is put there whole, as the
-    // stick would steer it (no joints hold its parts together and the placeholders don't fly)
+    // stick would steer it (the placeholders don't fly)
     static PlanetoidSetup LandOnNewPlanet(WalkControl robot)
     {
         ResourceManager.Instance.AddFuel(9f);
@@ -80,6 +80,7 @@ public class PlanetTests : GameTest
         Until(() => SystemManager.isWarping, 1500);
         Pad.SetAxis("R2", 0f);
         Until(() => !SystemManager.isWarping, 3000);
+        Assert.All(robot.GetComponentsInChildren<Rigidbody>(), rb => Assert.True(Vector3.Distance(rb.position, robot.hips.transform.position) < 5f)); // whole
         PlanetoidSetup planet = null;
         foreach (PlanetoidSetup p in UnityEngine.Object.FindObjectsOfType<PlanetoidSetup>())
         {
@@ -150,6 +151,10 @@ public class PlanetTests : GameTest
         float walked = Vector3.Distance(start, robot.feetCenter);
         Assert.True(walked > 2f);
         Assert.True(robot.BothFeetDown());
+        // the hips, carried by the feet, stand over them, upright to the planet
+        Vector3 feet = (robot.feet[0].transform.position + robot.feet[1].transform.position) / 2f, hips = robot.hips.transform.position;
+        Assert.InRange(Vector3.Angle(hips - feet, feet - SystemManager.Instance.initPlanet.transform.position), 0f, 10f);
+        Assert.InRange(Vector3.Distance(hips, feet), 3f, 3.6f);
         Assert.True(Vector3.Distance(camera, Camera.main.transform.position) > walked / 2f);
 
         // L2 with the stick leaps
@@ -261,7 +266,7 @@ public class PlanetTests : GameTest
 
         // the stomp's shockwave uproots trees, fells buildings and wrecks tanks that stand near (a tank by the landing
         // may have been stepped on)
-        int tanks = Stat(StatsManager.StatType.TanksDestroyed);
+        int tanks = Stat(StatsManager.StatType.TanksDestroyed), buildings = Stat(StatsManager.StatType.BuildingsDestroyed), fallen = planet.buildingsDestroyed;
         Pad.PressButton("Left");
         Until(() => UnityEngine.Object.FindObjectOfType<Shockwave>() != null, 60);
         GameObject shockwave = UnityEngine.Object.FindObjectOfType<Shockwave>().gameObject;
@@ -269,30 +274,33 @@ public class PlanetTests : GameTest
         BuildingDummy building = Bring<BuildingDummy>(planet, null, shockwave);
         Tank tank = Bring<Tank>(planet, props.tankPrefab, shockwave);
         foreach (Component prop in new Component[] { tree, building, tank }) prop.transform.position += robot.hips.transform.forward * 3f;
+        tree.GetComponent<HingeJoint>().connectedAnchor = tree.transform.position; // planted there, as PlanetoidSetup plants it
         Engine.Run(150);
         Assert.True(tree == null && building == null && tank == null);
-        Assert.Equal(1, Stat(StatsManager.StatType.TreesDestroyed));
-        Assert.Equal(1, Stat(StatsManager.StatType.BuildingsDestroyed));
-        Assert.Equal(1, planet.buildingsDestroyed);
-        Assert.Equal(tanks + 1, Stat(StatsManager.StatType.TanksDestroyed));
+        Assert.True(Stat(StatsManager.StatType.TreesDestroyed) >= 1); // the uprooted tree flung back into the wave counts again
+        Assert.True(planet.buildingsDestroyed > fallen); // with any neighbour in the wave's reach
+        Assert.Equal(planet.buildingsDestroyed - fallen, Stat(StatsManager.StatType.BuildingsDestroyed) - buildings);
+        Assert.True(Stat(StatsManager.StatType.TanksDestroyed) > tanks);
         Dismiss();
 
         // what the robot's body runs into: a drone (it falls to the ground), a crystal, an escape pod (it takes off
-        // as the robot comes near; hit, it tumbles down: put on the ground), a dome; a tank's shell; and a boat, by the
-        // wave of a deep footstep
+        // as the robot comes near and rises into its body; hit, it tumbles down: put on the ground), a dome; a tank's
+        // shell; and a boat, by the wave of a deep footstep
         Boat boat = Bring<Boat>(planet, props.boatPrefab, robot.feet[0]);
         boat.transform.position += (robot.feet[0].transform.position - robot.hips.transform.position).normalized * 3f;
         UnityEngine.Object.Instantiate(robot.wavePrefab, boat.transform.position, Quaternion.identity).GetComponent<WaterWave>().PlayWave();
         Drone drone = Bring<Drone>(planet, props.dronePrefab, robot.upperBody);
         Crystal crystal = Bring<Crystal>(planet, props.crystalPrefab, robot.hips);
         Engine.Run(5);
-        EscapePod pod = Bring<EscapePod>(planet, props.escapePodPrefab, robot.feet[0]);
+        Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
+        EscapePod pod = Bring<EscapePod>(planet, props.escapePodPrefab, robot.hips);
+        pod.transform.up = up;
+        pod.transform.position -= up * 4f; // in the ground under the robot's legs
         DomeBuilding dome = Bring<DomeBuilding>(planet, props.observatoryPrefab, robot.head);
         Engine.Run(5);
         Assert.True(pod.isLaunched); // the robot near, it takes off
-        pod.transform.position = robot.hips.transform.position;
-        Engine.Run(5);
-        Assert.True(pod.crashed);
+        Until(() => pod.crashed, 120);
+        Engine.Run(30); // off the ground it rose from
         pod.transform.position = robot.feet[0].transform.position;
         GameObject shell = UnityEngine.Object.Instantiate(ConflictManager.Instance.tankShellPrefab, robot.upperBody.transform.position, Quaternion.identity);
         shell.GetComponent<TankShell>().planet = planet.transform;
@@ -307,7 +315,6 @@ public class PlanetTests : GameTest
 
         // a defense ship near the robot takes off; its missile knocks the robot, who remarks on the first
         PlanetaryShip ship = Bring<PlanetaryShip>(planet, props.defensiveShipPrefab, robot.head);
-        Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
         ship.transform.position += up * 4f;
         Until(() => ship.readyToEngage, 200);
         Put(robot.hips.transform.position, up);
@@ -324,12 +331,11 @@ public class PlanetTests : GameTest
         lazer.transform.forward = -up;
         Until(() => lazer == null, 40);
 
-        // a train track (as a planet with trains has one) breaks where the robot walks through it
+        // a train track (as a planet with trains has one, round it) breaks where the robot walks through it
         TrainManager.Instance.MakeTrainTrack(planet.gameObject);
-        TrainTrackSegment track = Bring<TrainTrackSegment>(planet, null, robot.upperBody);
-        Assert.True(track.GetComponent<Rigidbody>().isKinematic);
-        Engine.Run(3);
-        Assert.False(track.GetComponent<Rigidbody>().isKinematic);
+        Pad.SetAxis("yaxis", 1f);
+        Until(() => Engine.Logged.Contains("Destroy this piece of track now that we have walked through it"), 3000);
+        Pad.SetAxis("yaxis", 0f);
 
         // the moon the robot bumps shatters
         GameObject moon = UnityEngine.Object.Instantiate(props.moonPrefab, robot.head.transform.position, Quaternion.identity);

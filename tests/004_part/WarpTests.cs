@@ -36,11 +36,10 @@ public class WarpTests : GameTest
         }
     }
 
-    // The robot's hips come down on a prop
+    // The robot comes down on a prop: its body strikes it
     static void Stomp(EnemyFactoryProp prop)
     {
-        WalkControl.Instance.hips.transform.position = prop.transform.position;
-        WalkControl.Instance.hips.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        PlaceRobot(prop.transform.position);
         Run("wait 3");
         Assert.True(prop.IsDestroyed());
     }
@@ -100,13 +99,13 @@ public class WarpTests : GameTest
         Assert.False(system.warpCamera.enabled);
         Assert.Contains("SystemsVisited:1", File.ReadAllLines(Path.Combine(Engine.DataPath, "SaveData.txt")));
 
-        // landed by a defended planet's track (put down as the stick would steer it), the robot takes off: the
-        // takeoff's crater breaks the track, and the train runs off where it broke
+        // landed on a defended planet's track (put down as the stick would steer it), the robot takes off through it: its
+        // spine breaks the track, and the train runs off where it broke
         PlanetoidSetup planet = planets.First(p => !p.bossPlanet);
         FlyDownTo(planet, (planet.GetComponentInChildren<TrainTrackSegment>(true).transform.position - planet.transform.position).normalized);
         Until(() => WalkControl.Instance.readyToWalk, 300);
         Launch();
-        Assert.Contains("Train track hit by crater shockwave", Engine.Logged);
+        Assert.Contains("Destroy this piece of track now that we have walked through it", Engine.Logged);
         Until(() => Engine.Logged.Contains("The track has been broken!"), 3000);
         Assert.Empty(Engine.Exceptions);
     }
@@ -174,7 +173,7 @@ public class WarpTests : GameTest
         Run("wait 10");
         Until(() => !planet.exitCooldownActive, 600);
         PlaceRobot(over);
-        Until(() => WalkControl.Instance.landedPlanet != null, 300);
+        Until(() => WalkControl.Instance.landedPlanet != null && WalkControl.Instance.BothFeetDown(), 300);
         foreach (EnemyFactoryProp target in targets.Skip(1))
         {
             Stomp(target);
@@ -197,6 +196,9 @@ public class WarpTests : GameTest
     {
         StartGame("FirstSystemCompleted:1", "StorySegmentsCollected:9", "ArchiveUnlocked0:1", "ArchiveUnlocked1:1", "ArchiveUnlocked2:1",
             "ArchiveUnlocked3:1", "ArchiveUnlocked4:1", "ArchiveUnlocked5:1", "ArchiveUnlocked6:1", "ArchiveUnlocked7:1", "ArchiveUnlocked8:1");
+        WalkControl robot = WalkControl.Instance;
+        GameObject[] parts = { robot.head, robot.leftArm, robot.rightArm };
+        Vector3[] held = parts.Select(p => robot.upperBody.transform.InverseTransformPoint(p.transform.position)).ToArray();
         // all chapters unlocked: a monster defeated now makes the robot muse on its life (ConflictManager's last branch)
         Until(() => !RobotThoughts.waitForDialog, 600, "press Cross; wait 2");
         RobotThoughts.Instance.PlayLifeChoices();
@@ -216,6 +218,11 @@ public class WarpTests : GameTest
         Until(() => end.credits[0].alpha == 1f, 2000);
         Assert.True(SteadyCam.Instance.GetComponent<DeathCamera>().enabled);
         Assert.All(WalkControl.Instance.selfDestructJointSets, s => Assert.All(s.joints, j => Assert.True(j == null)));
+        // the arms and head, their joints gone, have come away from where the upper body held them
+        for (int i = 0; i < parts.Length; i++)
+        {
+            Assert.True(Vector3.Distance(robot.upperBody.transform.InverseTransformPoint(parts[i].transform.position), held[i]) > 0.5f);
+        }
         Until(() => end.credits.Last().alpha == 1f, 2000);
         Until(() => SceneManager.GetActiveScene().name == "TitleScreen", 600, "press Cross; wait 1");
         Assert.Empty(Engine.Exceptions);
