@@ -15,6 +15,8 @@ public abstract class GameTest : IDisposable
         Engine.DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         WalkControl.player = null;
         shape = null;
+        SystemManager.quickLoad = true; // a fresh launch: the game clears it after its first load
+        SystemManager.isInit = true; // as at launch: left cleared by an earlier game, the title makes its stars slower
     }
 
     public virtual void Dispose()

@@ -10,12 +10,6 @@ using Xunit;
 [Collection("Game")]
 public class HeroTests : GameTest
 {
-    public HeroTests()
-    {
-        SystemManager.quickLoad = true; // a fresh launch: the game clears it after its first load
-        SystemManager.isInit = true; // as at launch: left cleared by an earlier game, the title makes its stars slower
-    }
-
     // A returning game, landed on the first planet and ready to walk
     static void Landed()
     {

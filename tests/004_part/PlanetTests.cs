@@ -1,3 +1,4 @@
+using System.Linq;
 using Rewired;
 using Steamworks;
 using UnityEngine;
@@ -333,9 +334,22 @@ public class PlanetTests : GameTest
 
         // a train track (as a planet with trains has one, round it) breaks where the robot walks through it
         TrainManager.Instance.MakeTrainTrack(planet.gameObject);
-        Pad.SetAxis("yaxis", 1f);
-        Until(() => Engine.Logged.Contains("Destroy this piece of track now that we have walked through it"), 3000);
+        Vector3 track = planet.GetComponentsInChildren<TrainTrackSegment>().OrderBy(t => Vector3.Distance(t.transform.position, robot.feetCenter)).First().transform.position;
+        for (int i = 0; i < 100 && !Engine.Logged.Contains("Destroy this piece of track now that we have walked through it"); i++)
+        {
+            // the stick held toward the track, as the player steers by the screen: a step goes the stick's way about
+            // the way to the camera
+            Vector3 g = robot.gravDir, toCamera = SteadyCam.Instance.transform.position - robot.feetCenter, toTrack = track - robot.feetCenter;
+            toCamera -= Vector3.Dot(toCamera, g) * g;
+            toTrack -= Vector3.Dot(toTrack, g) * g;
+            float angle = Vector3.Angle(toCamera, toTrack) * Mathf.Deg2Rad * Mathf.Sign(Vector3.Dot(Vector3.Cross(toCamera, toTrack), g));
+            Pad.SetAxis("xaxis", Mathf.Sin(angle));
+            Pad.SetAxis("yaxis", -Mathf.Cos(angle));
+            Engine.Run(20);
+        }
+        Pad.SetAxis("xaxis", 0f);
         Pad.SetAxis("yaxis", 0f);
+        Assert.Contains("Destroy this piece of track now that we have walked through it", Engine.Logged);
 
         // the moon the robot bumps shatters
         GameObject moon = UnityEngine.Object.Instantiate(props.moonPrefab, robot.head.transform.position, Quaternion.identity);

@@ -131,6 +131,7 @@ public class WarpTests : GameTest
         Run("wait 3");
         Assert.All(WalkControl.Instance.GetComponent<PlayerColour>().materials, m => Assert.Equal(colours[1], m.GetColor("_Color")));
         Assert.Equal(1, SaveGameManager.Instance.GetSaveDataInt(SaveGameManager.SaveData.SavedColourIndex));
+        Assert.Empty(Engine.Exceptions); // none as the systems before were cleared
     }
 
     [Fact]
