@@ -427,7 +427,9 @@ public static partial class Scenes
             list.Add(Prefab("Floor", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(BuildingPart)));
         }
         roots.Find(g => g.name == "BuildingManager").GetComponent<BuildingManager>().buildingParts.Add(parts);
-        MonsterKit(roots.Find(g => g.name == "MonsterGenerator").GetComponent<MonsterGenerator>());
+        MonsterGenerator monsters = roots.Find(g => g.name == "MonsterGenerator").GetComponent<MonsterGenerator>();
+        monsters.planetLayer = 1 << PlanetLayer; // the planets a leaned monster is stood up on (Monster.RecoverRig)
+        MonsterKit(monsters);
         TrainManager trains = roots.Find(g => g.name == "TrainManager").GetComponent<TrainManager>();
         trains.trackPrefab = Trigger(Prefab("Track", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody), typeof(TrainTrackSegment)));
         BoxCollider rail = trains.trackPrefab.GetComponent<BoxCollider>(); // a segment 3.5 units long (TrainManager)
@@ -469,9 +471,9 @@ public static partial class Scenes
         robot.landedPlanet = null;
         robot.planetLayer = 1 << PlanetLayer;
         robot.hips = Part(robot, "LowerBody", Vector3.zero);
-        BoxCollider legs = robot.hips.GetComponent<BoxCollider>(); // the lower body down its legs, to a unit over the feet
-        legs.center = Vector3.down;
-        legs.size = new Vector3(1f, 3f, 1f);
+        BoxCollider legs = robot.hips.GetComponent<BoxCollider>(); // the lower body down its legs, to where the feet stand
+        legs.center = Vector3.down * 1.5f;
+        legs.size = new Vector3(1f, 4f, 1f);
         robot.upperBody = robot.body = Part(robot, "UpperBody", Vector3.up);
         robot.head = Part(robot, "Head", Vector3.up * 2f);
         Add(robot.head, typeof(RoboHead)).GetComponent<RoboHead>().sleepTarget = robot.hips.transform;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -86,6 +87,23 @@ public abstract class GameTest : IDisposable
             parts[i].transform.position = at + q * shape[i];
             parts[i].velocity = Vector3.zero;
         }
+    }
+
+    // The stick held toward the point for the frames, as the player steers by the screen: a step goes the stick's way
+    // about the way to the camera
+    protected static void Steer(Vector3 target, int frames)
+    {
+        WalkControl robot = WalkControl.Instance;
+        Vector3 g = robot.gravDir, toCamera = SteadyCam.Instance.transform.position - robot.feetCenter, toTarget = target - robot.feetCenter;
+        toCamera -= Vector3.Dot(toCamera, g) * g;
+        toTarget -= Vector3.Dot(toTarget, g) * g;
+        float angle = Vector3.Angle(toCamera, toTarget) * Mathf.Deg2Rad * Mathf.Sign(Vector3.Dot(Vector3.Cross(toCamera, toTarget), g));
+        Player pad = ReInput.players.GetPlayer(0);
+        pad.SetAxis("xaxis", Mathf.Sin(angle));
+        pad.SetAxis("yaxis", -Mathf.Cos(angle));
+        Engine.Run(frames);
+        pad.SetAxis("xaxis", 0f);
+        pad.SetAxis("yaxis", 0f);
     }
 
     // Flown down to the planet over the point `up` of its centre, as the stick would steer it: put outside the

@@ -145,6 +145,20 @@ public class HeroTests : GameTest
         Assert.True(planet.bossPlanet);
         Monster monster = planet.GetComponentInChildren<Monster>();
         ConflictManager duel = ConflictManager.Instance;
+        // leaned over (its head more than 45 degrees from its up), it is stood up again on its planet's surface
+        Transform hips = monster.transform.Find("LowerBody");
+        Quaternion lean = Quaternion.AngleAxis(90f, hips.right);
+        foreach (Transform part in monster.transform)
+        {
+            part.position = hips.position + lean * (part.position - hips.position);
+            part.rotation = lean * part.rotation;
+        }
+        Until(() => Engine.Logged.Contains("Reset the monster"), 300);
+        Assert.DoesNotContain("Error: Raycast to reset the monster has failed somehow...", Engine.Logged);
+        RaycastHit ground;
+        Assert.True(Physics.Raycast(hips.position, monster.gravDir, out ground, 20f, MonsterGenerator.Instance.planetLayer));
+        Assert.Same(planet.gameObject, ground.collider.gameObject);
+        Assert.InRange(ground.distance, monster.strideLength * 2f - 0.5f, monster.strideLength * 2f + 0.5f);
         Approach(monster);
         Assert.True(duel.conflictActive);
         Assert.Same(monster, duel.currentEnemy);
@@ -283,12 +297,17 @@ public class HeroTests : GameTest
         }
         Run("wait 300"); // past the landing remark's pause
 
-        // the boulder pile: the robot bumps into it, the boulders tumble
+        // the boulder pile: the robot walks into it, the boulders tumble; its heap rises from ground that stands higher
+        // round it (its origin 0.9 under the ground there)
         HO_BoulderPile pile = planet.GetComponentInChildren<HO_BoulderPile>();
         Intro(pile);
-        pile.transform.position = robot.hips.transform.position;
-        Run("wait 70");
+        RaycastHit ground;
+        Assert.True(Physics.Raycast(robot.hips.transform.position + robot.hips.transform.forward * 6f, robot.gravDir, out ground, 20f, robot.planetLayer));
+        pile.transform.position = ground.point + robot.gravDir * 0.9f;
+        pile.transform.up = -robot.gravDir;
+        for (int i = 0; i < 40 && pile.centerCollider != null; i++) Steer(pile.transform.position, 10);
         Assert.True(pile.centerCollider == null);
+        Run("wait 60");
         Done(pile, "M_RockPileCleared");
 
         // the lightning storm: the robot bursts its cloud

@@ -301,8 +301,8 @@ public class PlanetTests : GameTest
         Engine.Run(5);
         Assert.True(pod.isLaunched); // the robot near, it takes off
         Until(() => pod.crashed, 120);
-        Engine.Run(30); // off the ground it rose from
-        pod.transform.position = robot.feet[0].transform.position;
+        Engine.Run(30); // off the ground it rose from, unless it tumbled down into it
+        if (pod != null) pod.transform.position = robot.feet[0].transform.position;
         GameObject shell = UnityEngine.Object.Instantiate(ConflictManager.Instance.tankShellPrefab, robot.upperBody.transform.position, Quaternion.identity);
         shell.GetComponent<TankShell>().planet = planet.transform;
         Engine.Run(120);
@@ -337,18 +337,8 @@ public class PlanetTests : GameTest
         Vector3 track = planet.GetComponentsInChildren<TrainTrackSegment>().OrderBy(t => Vector3.Distance(t.transform.position, robot.feetCenter)).First().transform.position;
         for (int i = 0; i < 100 && !Engine.Logged.Contains("Destroy this piece of track now that we have walked through it"); i++)
         {
-            // the stick held toward the track, as the player steers by the screen: a step goes the stick's way about
-            // the way to the camera
-            Vector3 g = robot.gravDir, toCamera = SteadyCam.Instance.transform.position - robot.feetCenter, toTrack = track - robot.feetCenter;
-            toCamera -= Vector3.Dot(toCamera, g) * g;
-            toTrack -= Vector3.Dot(toTrack, g) * g;
-            float angle = Vector3.Angle(toCamera, toTrack) * Mathf.Deg2Rad * Mathf.Sign(Vector3.Dot(Vector3.Cross(toCamera, toTrack), g));
-            Pad.SetAxis("xaxis", Mathf.Sin(angle));
-            Pad.SetAxis("yaxis", -Mathf.Cos(angle));
-            Engine.Run(20);
+            Steer(track, 20);
         }
-        Pad.SetAxis("xaxis", 0f);
-        Pad.SetAxis("yaxis", 0f);
         Assert.Contains("Destroy this piece of track now that we have walked through it", Engine.Logged);
 
         // the moon the robot bumps shatters
