@@ -16,7 +16,7 @@ namespace UnityEtx
 
         public bool Parse(ParserContext ctx, XmlReader reader, string name)
         {
-            if (!XCEEvent.ProcessAttributes(ctx, reader, new XCEEvent.ProcessAttributeCallback(ProcessAttribute)))
+            if (reader.HasAttributes && !XCEEvent.ProcessAttributes(ctx, reader, new XCEEvent.ProcessAttributeCallback(ProcessAttribute)))
             {
                 return false;
             }

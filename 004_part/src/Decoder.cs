@@ -129,6 +129,7 @@ public class Decoder : MonoBehaviour
             int setIndex = 5 - (1 + i);
             lockedSets[setIndex] = true;
             softLocks[setIndex] = true;
+            setOffsets[setIndex] = 0;
             knobParent.GetChild(setIndex).GetChild(0).GetComponent<Image>().color = Color.black;
             codesLockedCount++;
         }
@@ -301,7 +302,7 @@ public class Decoder : MonoBehaviour
         currentSet += dir;
         currentSet = mod(currentSet, 5);
 
-        if (lockedSets[currentSet])
+        if (lockedSets[currentSet] && codesLockedCount < 5)
         {
             ToggleActiveSet(dir);
         }

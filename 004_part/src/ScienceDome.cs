@@ -22,7 +22,7 @@ public class ScienceDome : MonoBehaviour
 
     void Shockwave(Shockwave.ShockwaveType shockwaveType)
     {
-        if(shockwaveType.formsCrater)
+        if(shockwaveType.formsCrater && !destroyed)
         {
             Destroy();
         }

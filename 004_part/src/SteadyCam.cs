@@ -80,7 +80,8 @@ public class SteadyCam : MonoBehaviour
     {
         if (isPaused)
         {
-            UIControlHandler menu = EventSystem.current.currentSelectedGameObject.GetComponentInParent<UIControlHandler>();
+            GameObject selected = EventSystem.current.currentSelectedGameObject;
+            UIControlHandler menu = selected == null ? null : selected.GetComponentInParent<UIControlHandler>();
             if (menu != null && menu.isRootMenu)
             {
                 Resume();
@@ -151,7 +152,8 @@ public class SteadyCam : MonoBehaviour
 
         if (isPaused && WalkControl.player.GetButtonDown("Square"))
         {
-            UIControlHandler menu = EventSystem.current.currentSelectedGameObject.GetComponentInParent<UIControlHandler>();
+            GameObject selected = EventSystem.current.currentSelectedGameObject;
+            UIControlHandler menu = selected == null ? null : selected.GetComponentInParent<UIControlHandler>();
             if (menu != null && menu.isRootMenu)
             {
                 NotificationUIManager.Instance.ShowQuitPrompt();

@@ -203,7 +203,7 @@ public class StoryManager : MonoBehaviour
     {
         foreach(Archive archive in archives)
         {
-            if(archive.completion == segmentsPerArchive)
+            if(archive.completion == segmentsPerArchive && !archive.unlocked)
             {
                 return true;
             }

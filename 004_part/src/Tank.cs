@@ -75,7 +75,7 @@ public class Tank : PlanetChildObject
         {
             readyToEngage = false;
         }
-        if (distToPlayer < proximityToEngage && !readyToEngage)
+        else if (distToPlayer < proximityToEngage && !readyToEngage)
         {
             r.isKinematic = false;
             readyToEngage = true;
@@ -198,7 +198,8 @@ public class Tank : PlanetChildObject
 
     void Shockwave(Shockwave.ShockwaveType shockwaveType)
     {
-        StartCoroutine(TriggerDestruction());
+        if (!wasHit)
+            StartCoroutine(TriggerDestruction());
         
         GetComponent<BoxCollider>().isTrigger = false;
         r.isKinematic = false;

@@ -241,6 +241,7 @@ namespace Tests.UsersPart
             Assert.True(UsersManager.GetGamerPictureAsync(1, 0, (IntPtr)11, (hresult, texture, userId) => loaded.Add("gamer " + hresult + " " + texture + " " + userId)));
             Assert.True(UsersManager.GetApplicationPictureAsync(0, 2, (IntPtr)12, (hresult, texture, userId) => loaded.Add("app " + hresult + " " + texture + " " + userId)));
             Assert.False(UsersManager.GetGamerPictureAsync(5, 0, (IntPtr)13, (hresult, texture, userId) => loaded.Add("none")));
+            Assert.True(UsersManager.GetApplicationPictureAsync(1, 0, (IntPtr)13, (hresult, texture, userId) => loaded.Add("app " + hresult + " " + texture + " " + userId)));
             Assert.Empty(loaded);
             foreach (int id in eventIds)
             {
@@ -249,8 +250,8 @@ namespace Tests.UsersPart
             }
 
             UsersManager.OnRenderThreadEventRequestRequired -= request;
-            Assert.Equal(2, eventIds.Count);
-            Assert.Equal(new[] { "gamer 0 11 2", "app 0 12 1" }, loaded);
+            Assert.Equal(3, eventIds.Count);
+            Assert.Equal(new[] { "gamer 0 11 2", "app 0 12 1", "app 0 13 2" }, loaded);
         }
 
         [Fact]

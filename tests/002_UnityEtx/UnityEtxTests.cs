@@ -23,7 +23,7 @@ public class UnityEtxTests
       </PartC>
     </Event>
     <Event Name=""Land"" Latency=""RealTime"">
-      <PartC Version=""1""><Field Name=""Planet"" Type=""UnicodeString"" /></PartC>
+      <PartC><Field Name=""Planet"" Type=""UnicodeString"" /></PartC>
     </Event>
   </Events>
 </EtxManifest>";
@@ -69,7 +69,8 @@ public class UnityEtxTests
         XCEEvent land = file.Events[1];
         Assert.Equal(EtxEventLatency.RealTime, land.Latency);
         Assert.Null(land.Description);
-        Assert.Equal("0.70.1", land.SchemaVersion);
+        Assert.Equal("0.70.0", land.SchemaVersion);
+        Assert.Equal("Planet", land.Fields.Single().Name);
     }
 
     [Fact]

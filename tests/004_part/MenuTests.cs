@@ -86,6 +86,12 @@ public class MenuTests : GameTest
         Run("wait 25");
         Assert.Equal(0f, Time.timeScale);
 
+        // with the selection cleared (as a click beside the buttons clears it) Option and Square do nothing
+        EventSystem.current.SetSelectedGameObject(null);
+        Run("press Option; wait 1; press Square; wait 1");
+        Assert.True(SteadyCam.isPaused);
+        EventSystem.current.SetSelectedGameObject(pause.GetComponent<UIControlHandler>().defaultSelection.gameObject);
+
         Run("press Square; wait 1");
         Assert.True(quitPrompt.activeSelf);
         Run("press Circle; wait 1");

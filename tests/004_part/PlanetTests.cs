@@ -356,6 +356,14 @@ public class PlanetTests : GameTest
         Assert.False(Achieved("M_VolcanoLaunch"));
         Until(() => robot.landedPlanet == null, 120);
         Assert.True(Achieved("M_VolcanoLaunch"));
+
+        // a tank by the robot off the planet does not engage it
+        GameObject idle = UnityEngine.Object.Instantiate(props.tankPrefab, robot.hips.transform.position, Quaternion.identity);
+        idle.transform.parent = planet.transform;
+        planet.GetComponent<PlanetUpdateManager>().enabled = false; // shown again, as the planet shows its props
+        planet.GetComponent<PlanetUpdateManager>().enabled = true;
+        Engine.Run(2);
+        Assert.False(idle.GetComponentInChildren<Tank>().readyToEngage);
     }
 
     static bool Achieved(string milestone)

@@ -471,8 +471,12 @@ namespace Users {
         /// <param name="callback">The callback thats called when this operation succeeds or fails.</param>
         /// <returns> True if the request for the picture was proccessed successfully, false otherwise.</returns>
         public static bool GetGamerPictureAsync(int idx, int userPictureSize, IntPtr texture, OnAsyncImageLoadedDelegate callback) {
-            ImageLoadingCallbacks.Add(texture, callback);
-            return UsersPlugin.GetGamerPictureAsync(idx, userPictureSize, texture, gOnPictureThunk);
+            ImageLoadingCallbacks[texture] = callback;
+            if (UsersPlugin.GetGamerPictureAsync(idx, userPictureSize, texture, gOnPictureThunk)) {
+                return true;
+            }
+            ImageLoadingCallbacks.Remove(texture);
+            return false;
         }
 
         /// <summary>
@@ -484,8 +488,12 @@ namespace Users {
         /// <param name="callback">The callback thats called when this operation succeeds or fails.</param>
         /// <returns> True if the request for the picture was proccessed successfully, false otherwise.</returns>
         public static bool GetApplicationPictureAsync(int idx, int userPictureSize, IntPtr texture, OnAsyncImageLoadedDelegate callback) {
-            ImageLoadingCallbacks.Add(texture, callback);
-            return UsersPlugin.GetApplicationPictureAsync(idx, userPictureSize, texture, gOnPictureThunk);
+            ImageLoadingCallbacks[texture] = callback;
+            if (UsersPlugin.GetApplicationPictureAsync(idx, userPictureSize, texture, gOnPictureThunk)) {
+                return true;
+            }
+            ImageLoadingCallbacks.Remove(texture);
+            return false;
         }
 
         public static void SetTraceLevelForUsersLiveContext(int id, XboxServicesDiagnosticsTraceLevel traceLevel)
