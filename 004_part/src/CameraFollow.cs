@@ -249,7 +249,7 @@ public class CameraFollow : MonoBehaviour {
 				mod = followSpeed * 10;
 			}
 
-			transform.rotation = Quaternion.Lerp(transform.rotation, flightTarget.rotation, dT*followSpeed/10*followSpeed);;
+			transform.rotation = Quaternion.Lerp(transform.rotation, flightTarget.rotation, dT*mod/10*followSpeed);;
 			transform.position = Vector3.Lerp (transform.position, flightTarget.position, dT * followSpeed*100);
 		}
 

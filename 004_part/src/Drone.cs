@@ -126,7 +126,7 @@ public class Drone : PlanetChildObject
             // Search for target
             float distance = Vector3.Distance(ourPosition, targetPosition);
 
-            if (distance < activationDistance)
+            if (distance < activationDistance && !activePatrol)
             {
                 StartCoroutine(AdjustOffset());
                 activePatrol = true;

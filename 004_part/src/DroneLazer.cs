@@ -34,7 +34,7 @@ public class DroneLazer : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        if (!other.isTrigger && other.transform.GetComponentInParent<WalkControl>() != null)
+        if (!hit && !other.isTrigger && other.transform.GetComponentInParent<WalkControl>() != null)
         {
             if (majorLazer)
             {

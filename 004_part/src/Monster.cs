@@ -55,7 +55,7 @@ public class Monster : MonoBehaviour {
 			if (child != hips.transform)
 			{
 				rigParts.Add(child);
-				Vector3 offset = child.position - hips.transform.position;
+				Vector3 offset = Quaternion.Inverse(hips.transform.rotation) * (child.position - hips.transform.position);
 				rigRelPos.Add(offset);
 			}
 		}
@@ -322,7 +322,7 @@ public class Monster : MonoBehaviour {
         {
             recoverTimer += Time.deltaTime;
         }
-        else
+        else if (arms[0].GetComponent<Rigidbody>().velocity.magnitude <= 100)
         {
             recoverTimer = 0;
         }

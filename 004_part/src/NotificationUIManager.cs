@@ -108,12 +108,12 @@ public class NotificationUIManager : MonoBehaviour
 		AudioManager.Instance.showNotification.Play2D (0, -1, 1, 0);
 		notificationPopup.GetComponent<UIAnimator>().Enable();
 
+        if (currentNotification != null) 
+        {
+            StopCoroutine (currentNotification);
+        }
         if (displayTime > 0f) 
         {
-            if (currentNotification != null) 
-            {
-                StopCoroutine (currentNotification);
-            }
             currentNotification = StartCoroutine (DelayNotificationDismiss (displayTime));
         }
 

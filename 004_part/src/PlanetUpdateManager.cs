@@ -19,6 +19,7 @@ public class PlanetUpdateManager : MonoBehaviour {
 			if (children[i] == null)
 			{
 				children.Remove(children[i]);
+				i--;
 			}
 			else
 			{

@@ -240,7 +240,7 @@ public class PlanetaryShip : PlanetChildObject
 			Destroy(gameObject, 0.25f);
 			smokeDeath.Stop();
 			smokeDeath.transform.parent = null;
-			Destroy(smokeDeath, 4f);
+			Destroy(smokeDeath.gameObject, 4f);
 		}
 	}
 

@@ -55,7 +55,7 @@ public class RoboHead : MonoBehaviour
         yaw = Mathf.Abs(head.localRotation.eulerAngles.y) > 180 ? -(Mathf.Abs(head.localRotation.eulerAngles.y) - 360) : head.localRotation.eulerAngles.y;
 
 
-        pitch = Mathf.Clamp(pitch, -20f, 10f);
+        pitch = Mathf.Clamp(pitch * x1, -20f, 10f) * x1;
         yaw = Mathf.Clamp(yaw, -60f, 60f);
 
         pitch *= x1;

@@ -455,6 +455,7 @@ public class RobotThoughts : MonoBehaviour
 
         emptyCanvas.GetComponentInChildren<WordBubble>().InitializeBubble(m, speaker, sd, hold, bubbleSpeaker, noSkip);
 
+        if (thoughtCooldown != null) StopCoroutine(thoughtCooldown);
         thoughtCooldown = StartCoroutine(Cooldown());
 
         return emptyCanvas.GetComponentInChildren<WordBubble>();

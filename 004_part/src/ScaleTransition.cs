@@ -17,7 +17,7 @@ public class ScaleTransition : MonoBehaviour
     {
         transform.localScale = Vector3.zero;
         float timer = 0;
-        while(gameObject.activeSelf && timer < 1)
+        while(gameObject.activeSelf && timer < 1 && !destructionScheduled)
         {
             timer += Time.deltaTime;
             transform.localScale = Vector3.Lerp(Vector3.zero, targetScale, timer);

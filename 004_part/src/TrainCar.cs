@@ -96,7 +96,7 @@ public class TrainCar : MonoBehaviour
             timer += Time.deltaTime / distanceToTarget;
 
             if (trackTarget == null)
-                yield break;
+                break;
 
             transform.position = Vector3.Lerp(startPos, trackTarget.position, timer);
 

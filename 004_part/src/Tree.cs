@@ -36,7 +36,7 @@ public class Tree : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        if (other.GetComponent<CharacterSensor>() != null)
+        if (other.GetComponent<CharacterSensor>() != null && !uprooted)
         {
             r.isKinematic = true;
         }
@@ -44,6 +44,11 @@ public class Tree : MonoBehaviour
 
     void Shockwave(Shockwave.ShockwaveType shockwaveType)
     {
+        if (uprooted)
+        {
+            return;
+        }
+
         StatsManager.Instance.IncrementStat(StatsManager.StatType.TreesDestroyed);
 
         Destroy(GetComponent<HingeJoint>());

@@ -63,7 +63,7 @@ public class UIButton : MonoBehaviour, ISelectHandler, IDeselectHandler, ICancel
 
         index = glg.transform.childCount - index; 
 
-        float normPos = (float)(index - 1) / (float)(glg.transform.childCount - 1);
+        float normPos = glg.transform.childCount > 1 ? (float)(index - 1) / (float)(glg.transform.childCount - 1) : 1f;
 
         scroll.verticalNormalizedPosition = normPos;
     }

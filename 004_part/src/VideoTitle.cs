@@ -4,12 +4,14 @@ using UnityEngine;
 
 public class VideoTitle : MonoBehaviour
 {
+    Coroutine moveTitle;
+
     // Update is called once per frame
     void Update()
     {
-        if (Input.GetKeyDown(KeyCode.I))
+        if (Input.GetKeyDown(KeyCode.I) && moveTitle == null)
         {
-            StartCoroutine(MoveTitle());
+            moveTitle = StartCoroutine(MoveTitle());
         }
     }
 
@@ -27,5 +29,6 @@ public class VideoTitle : MonoBehaviour
         }
 
         transform.position = startPos;
+        moveTitle = null;
     }
 }

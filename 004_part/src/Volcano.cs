@@ -7,6 +7,7 @@ public class Volcano : MonoBehaviour
 	public AnimationCurve eruptionTime;
 
 	MHandle sfxLoop;
+	Coroutine behaviour;
 
 	void Awake()
 	{
@@ -16,7 +17,8 @@ public class Volcano : MonoBehaviour
 	void OnEnable()
 	{
 		sfxLoop = AudioManager.Instance.volcanoLoop.Play( transform.position );
-		StartCoroutine( VolcanoBehaviour() );
+		if( behaviour != null ) StopCoroutine( behaviour );
+		behaviour = StartCoroutine( VolcanoBehaviour() );
 	}
 
 	void OnDisable()

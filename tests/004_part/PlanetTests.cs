@@ -278,7 +278,7 @@ public class PlanetTests : GameTest
         tree.GetComponent<HingeJoint>().connectedAnchor = tree.transform.position; // planted there, as PlanetoidSetup plants it
         Engine.Run(150);
         Assert.True(tree == null && building == null && tank == null);
-        Assert.True(Stat(StatsManager.StatType.TreesDestroyed) >= 1); // the uprooted tree flung back into the wave counts again
+        Assert.True(Stat(StatsManager.StatType.TreesDestroyed) >= 1);
         Assert.True(planet.buildingsDestroyed > fallen); // with any neighbour in the wave's reach
         Assert.Equal(planet.buildingsDestroyed - fallen, Stat(StatsManager.StatType.BuildingsDestroyed) - buildings);
         Assert.True(Stat(StatsManager.StatType.TanksDestroyed) > tanks);
