@@ -320,7 +320,7 @@ public class WalkControl : MonoBehaviour
         jumpSFX = new MHandle[2]
         {
             AudioManager.Instance.jumpMovement.Play(feet[0].transform, -1f, 1f, 0f),
-            AudioManager.Instance.jumpMovement.Play(feet[0].transform, -1f, 1f, 0f)
+            AudioManager.Instance.jumpMovement.Play(feet[1].transform, -1f, 1f, 0f)
         };
         yield return null;
         feetDown[0] = false;
@@ -419,7 +419,7 @@ public class WalkControl : MonoBehaviour
             Vector3 proj = newDir - Vector3.Dot(newDir, stepCheckHit.normal) * stepCheckHit.normal;
             feet[i].transform.rotation = Quaternion.LookRotation(proj, stepCheckHit.normal);
             Vector3 oppProj = newDir - Vector3.Dot(newDir, oppositeFoot.transform.up) * oppositeFoot.transform.up;
-            oppositeFoot.transform.rotation = Quaternion.LookRotation(proj, oppositeFoot.transform.up);
+            oppositeFoot.transform.rotation = Quaternion.LookRotation(oppProj, oppositeFoot.transform.up);
             feetDown[i] = true;
             Footstep(feet[i], 0.75f, 0.3f);
 
@@ -565,7 +565,7 @@ public class WalkControl : MonoBehaviour
                 stepAnimTimer += Time.deltaTime / thisStepDuration;
                 Vector3 posThisFrame = Vector3.Lerp(startPos, targetPos, zStep.Evaluate(stepAnimTimer)) + footrb.transform.up * yStep.Evaluate(stepAnimTimer) + (footrb.transform.right * lateralDir * xStep.Evaluate(stepAnimTimer));
                 if (stepSFX != null)
-                    stepSFX.InputParameter = yStep.Evaluate(stepAnimTimer / thisStepDuration);
+                    stepSFX.InputParameter = yStep.Evaluate(stepAnimTimer);
                 footrb.MovePosition(posThisFrame);
                 footrb.transform.rotation = Quaternion.Lerp(currentRotation, targetRotation, stepAnimTimer);
                 yield return null;
@@ -707,6 +707,11 @@ public class WalkControl : MonoBehaviour
 
         if (!success)
         {
+            for (int i = 0; i < feet.Length; i++)
+            {
+                feet[i].GetComponent<RoboFoot>().isStomping = false;
+                feetDown[i] = true;
+            }
             currentStep = null;
             yield break;
         }
@@ -714,7 +719,7 @@ public class WalkControl : MonoBehaviour
         jumpSFX = new MHandle[2]
         {
             AudioManager.Instance.jumpMovement.Play(feet[0].transform, -1f, 1f, 0f),
-            AudioManager.Instance.jumpMovement.Play(feet[0].transform, -1f, 1f, 0f)
+            AudioManager.Instance.jumpMovement.Play(feet[1].transform, -1f, 1f, 0f)
         };
 
         float[] footAnimTimer = new float[2];
@@ -738,7 +743,6 @@ public class WalkControl : MonoBehaviour
                 if (jumpSFX[i] != null)
                     jumpSFX[i].InputParameter = yLeapUpper.Evaluate(footAnimTimer[i]);
                 feet[i].GetComponent<Rigidbody>().MovePosition(posThisFrame);
-                yield return null;
 
                 if (footAnimTimer[i] >= 1)
                 {
@@ -770,6 +774,7 @@ public class WalkControl : MonoBehaviour
                     }
                 }
             }
+            yield return null;
         }
 
         if (jumpSFX[0] != null)
@@ -851,7 +856,7 @@ public class WalkControl : MonoBehaviour
             Vector3 proj = footrb.transform.forward - Vector3.Dot(footrb.transform.forward, stepCheckHit.normal) * stepCheckHit.normal;
             footrb.transform.rotation = Quaternion.LookRotation(proj, stepCheckHit.normal);
             Vector3 oppProj = oppositeFoot.transform.forward - Vector3.Dot(oppositeFoot.transform.forward, oppositeFoot.transform.up) * oppositeFoot.transform.up;
-            oppositeFoot.transform.rotation = Quaternion.LookRotation(proj, oppositeFoot.transform.up);
+            oppositeFoot.transform.rotation = Quaternion.LookRotation(oppProj, oppositeFoot.transform.up);
             
             if (stepSFX != null) { stepSFX.Stop(); stepSFX = null; }
             Footstep(footrb.gameObject, 0.8f, 0.35f);
@@ -1677,7 +1682,8 @@ public class WalkControl : MonoBehaviour
             }
         }
 
-        PlaySplash(foot.transform.position, landedPlanet.GetComponent<PlanetoidSetup>().waterColour);
+        if(landedPlanet)
+            PlaySplash(foot.transform.position, landedPlanet.GetComponent<PlanetoidSetup>().waterColour);
 
         SteadyCam.Instance.ShakeCamera(shakeMagnitude, shakeDuration);
     }
@@ -1738,7 +1744,7 @@ public class WalkControl : MonoBehaviour
             feet[1].transform.position,
         };
         Vector3[] finalFootPosition = new Vector3[] { Vector3.zero, Vector3.zero };
-        Vector3 perpendicular = Vector3.Cross(gravDir, gravDir);
+        Vector3 perpendicular = -hips.transform.right;
         RaycastHit[] footTargetHits = new RaycastHit[2];
         RaycastHit[] hits = Physics.RaycastAll(hips.transform.position + (perpendicular * 1), gravDir, Mathf.Infinity, planetLayer);
         for (int i = 0; i < hits.Length; i++)

@@ -17,6 +17,6 @@ public class Walker : MonoBehaviour {
       feet[nextStep].GetComponent<Rigidbody>().AddForce(Vector3.up * stepForce + body.transform.right * stepForce * 3);
     }
 
-    body.GetComponent<Rigidbody>().AddForce(Vector3.up * stabilizeForce);
+    body.GetComponent<Rigidbody>().AddForce(Vector3.up * stabilizeForce * Time.deltaTime, ForceMode.Impulse);
   }
 }

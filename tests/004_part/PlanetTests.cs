@@ -93,6 +93,8 @@ public class PlanetTests : GameTest
         Vector3 up = (robot.hips.transform.position - planet.transform.position).normalized;
         FlyDownTo(planet, up);
         Until(() => robot.landedPlanet == planet.gameObject, 5);
+        Until(() => robot.isLanded, 300);
+        Assert.True(Vector3.Distance(robot.feet[0].transform.position, robot.feet[1].transform.position) > 1f); // the feet come down apart
         Until(() => robot.readyToWalk, 300);
         return planet;
     }
@@ -349,7 +351,9 @@ public class PlanetTests : GameTest
         Assert.True(moon == null);
         Assert.True(Achieved("M_MoonDestroyed"));
 
-        // a volcano erupting under the robot throws it off the planet
+        // a volcano erupting under the robot, at rest, throws it off the planet
+        Engine.Run(60);
+        Dismiss();
         GameObject volcano = UnityEngine.Object.Instantiate(props.volcanoPrefab, robot.hips.transform.position - up, Quaternion.identity);
         volcano.transform.up = up;
         volcano.transform.parent = planet.transform;
