@@ -103,7 +103,7 @@ public class BuildingBase : MonoBehaviour
 
         float rangeMod = Random.value;
 
-        buildingHeight += Random.Range(-1, 1);
+        buildingHeight += Random.Range(-1, 2);
         buildingHeight = Mathf.Clamp(buildingHeight, 1, 12);
 
         BuildingManager.BuildingParts type = BuildingManager.Instance.buildingParts[BuildingManager.Instance.activeBuildingIndex];

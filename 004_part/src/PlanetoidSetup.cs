@@ -909,7 +909,7 @@ public class PlanetoidSetup : MonoBehaviour
 					yield return null;
 				}
 			}
-			if (CheckSpawnPointAvailability(spawnPoint))
+			if (CheckSpawnPointAvailability(spawnPoint, true))
 			{
 				GameObject newMineSapper = Instantiate(PlanetGenerator.Instance.magnetSapperPrefab);
 				newMineSapper.GetComponentInChildren<MeshRenderer>().sharedMaterial = localBuildingMaterial;
@@ -1107,6 +1107,7 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < partCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
+			spawnCheckLimit = 0;
 			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnCheckLimit < 200)
 			{
 				spawnPoint = SpawnPoint();
@@ -1227,6 +1228,10 @@ public class PlanetoidSetup : MonoBehaviour
 					spawnChecksThisFrame = 0;
 					yield return null;
 				}
+			}
+			if (!CheckSpawnPointAvailability(spawnPoint, true))
+			{
+				continue;
 			}
 
 			GameObject newBoulder = Instantiate(PlanetGenerator.Instance.boulderPrefabs[UnityEngine.Random.Range(0, PlanetGenerator.Instance.boulderPrefabs.Length)]);
@@ -1471,7 +1476,7 @@ public class PlanetoidSetup : MonoBehaviour
 		if (IsPointUnderWater(surfacePoint))
 		{
 			Vector3 spawnDir = (transform.position - surfacePoint).normalized;
-			Vector3 right = (Quaternion.AngleAxis(90f, surfacePoint) * spawnDir).normalized;
+			Vector3 right = Vector3.Cross(spawnDir, transform.up).normalized;
 			Vector3 fwd = Vector3.Cross(spawnDir, right);
 			Vector3[] cardinalPoints = new Vector3[]
 			{

@@ -344,7 +344,7 @@ public class TerrainDeformation : MonoBehaviour
             if (!hits[i].collider.isTrigger && distToHit < foundSurfaceDistance && hits[i].collider.tag == "Planet")
             {
                 craterOrigin = hits[i].point;
-                break;
+                foundSurfaceDistance = distToHit;
             }
         }
 

@@ -170,13 +170,13 @@ public class WarpTests : GameTest
         Stomp(targets[0]);
         Assert.Equal(1, world.criticalHits);
         Assert.Null(WalkControl.Instance.landedPlanet);
-        PlaceRobot(over + up * 2f); // out of its atmosphere and back
-        Run("wait 10");
-        Until(() => !planet.exitCooldownActive, 600);
-        PlaceRobot(over);
-        Until(() => WalkControl.Instance.landedPlanet != null && WalkControl.Instance.BothFeetDown(), 300);
         foreach (EnemyFactoryProp target in targets.Skip(1))
         {
+            PlaceRobot(over + up * 2f); // out of its atmosphere and back, landed again
+            Run("wait 10");
+            Until(() => !planet.exitCooldownActive, 600);
+            PlaceRobot(over);
+            Until(() => WalkControl.Instance.landedPlanet != null && WalkControl.Instance.readyToWalk, 300);
             Stomp(target);
         }
         Assert.All(targets, t => Assert.True(t.IsDestroyed()));
