@@ -493,17 +493,19 @@ public class SystemManager : MonoBehaviour {
             }
         }
         var filters = root.GetComponentsInChildren<MeshFilter>();
-        var combine = new CombineInstance[filters.Length];
+        var combine = new List<CombineInstance>();
        for (int i = 0; i < filters.Length; i++)
        {
-           combine[i].mesh = filters[i].sharedMesh;
-           combine[i].transform = filters[i].transform.localToWorldMatrix;
+           for (int s = 0; s < filters[i].sharedMesh.subMeshCount; s++)
+           {
+               combine.Add(new CombineInstance { mesh = filters[i].sharedMesh, subMeshIndex = s, transform = filters[i].transform.localToWorldMatrix });
+           }
            filters[i].gameObject.active = false;
        }
         var go = new GameObject(root.name + "_combined");
        var filter = go.AddComponent<MeshFilter>();
        filter.mesh = new Mesh();
-       filter.GetComponent<MeshFilter>().mesh.CombineMeshes(combine, mergeSubmeshes);
+       filter.GetComponent<MeshFilter>().mesh.CombineMeshes(combine.ToArray(), mergeSubmeshes);
        var renderer1 = go.AddComponent<MeshRenderer>();
         renderer1.sharedMaterials = materials.ToArray();
        go.SetActive(true);

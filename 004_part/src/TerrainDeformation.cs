@@ -379,7 +379,7 @@ public class TerrainDeformation : MonoBehaviour
         newCrater.transform.up = newCrater.transform.position - transform.position;
         newCrater.transform.localScale *= impactModifier;
 
-        if (!noWater)
+        if (noWater)
         {
             newCrater.GetComponent<Crater>().noWater = true;
         }
