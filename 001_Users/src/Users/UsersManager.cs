@@ -69,8 +69,7 @@ namespace Users {
         /// </summary>
         public static bool IsSomeoneSignedIn {
             get {
-                bool temp = UsersPlugin.IsSignedIn();
-                return temp;
+                return UsersPlugin.IsSignedIn();
             }
         }
 
