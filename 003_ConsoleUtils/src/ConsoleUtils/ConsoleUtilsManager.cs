@@ -229,7 +229,7 @@ namespace ConsoleUtils
             UnityAOT.ActionAsyncOp.ActionAsyncCallback callback = null)
         {
             UnityAOT.ActionAsyncOp op = new UnityAOT.ActionAsyncOp(callback, ConsoleUtilsLog.LogCallbackException);
-            op = op.Validate(ConsoleUtilsPlugin.ShowEpg((int)userid, gEpgClosingThunk, op.GetHandle()));
+            op = op.Validate(ConsoleUtilsPlugin.ShowEpg(userid, gEpgClosingThunk, op.GetHandle()));
             IsEpgUp = op != null;
             return op;
         }
@@ -239,7 +239,7 @@ namespace ConsoleUtils
             UnityAOT.ActionAsyncOp.ActionAsyncCallback callback = null)
         {
             UnityAOT.ActionAsyncOp op = new UnityAOT.ActionAsyncOp(callback, ConsoleUtilsLog.LogCallbackException);
-            op = op.Validate(ConsoleUtilsPlugin.ShowMiniGuide((int)userid, gMiniGuideClosingThunk, op.GetHandle()));
+            op = op.Validate(ConsoleUtilsPlugin.ShowMiniGuide(userid, gMiniGuideClosingThunk, op.GetHandle()));
             IsMiniGuideUp = op != null;
             return op;
         }
@@ -300,7 +300,7 @@ namespace ConsoleUtils
             UnityAOT.ActionAsyncOp.ActionAsyncCallback callback = null)
         {
             UnityAOT.ActionAsyncOp op = new UnityAOT.ActionAsyncOp(callback, ConsoleUtilsLog.LogCallbackException);
-            op = op.Validate(ConsoleUtilsPlugin.ShowSendInvitesUIAsync((int)userid, gSendInvitesClosingThunk, op.GetHandle()));
+            op = op.Validate(ConsoleUtilsPlugin.ShowSendInvitesUIAsync(userid, gSendInvitesClosingThunk, op.GetHandle()));
             IsSendInvitesUp = op != null;
             return op;
         }
@@ -310,7 +310,7 @@ namespace ConsoleUtils
             UnityAOT.ActionAsyncOp.ActionAsyncCallback callback = null)
         {
             UnityAOT.ActionAsyncOp op = new UnityAOT.ActionAsyncOp(callback, ConsoleUtilsLog.LogCallbackException);
-            op = op.Validate(ConsoleUtilsPlugin.SnapDefaultBroadcastApp((int)userid, UnityAOT.ActionAsyncOp.GenericActionThunk, op.GetHandle()));
+            op = op.Validate(ConsoleUtilsPlugin.SnapDefaultBroadcastApp(userid, UnityAOT.ActionAsyncOp.GenericActionThunk, op.GetHandle()));
             return op;
         }
 
