@@ -1,7 +1,7 @@
 // The main game scene's menus (the pause menu and what opens from it), as the scene holds them: each menu a
 // UIControlHandler + UIAnimator whose buttons stand in a column (UIButton on each: Circle goes back), the buttons'
 // listeners as the scene's persistent calls, the robot's part attachments and parts, the code breaker and the
-// chapter pages, and the dialog lines these jobs play.
+// chapter pages, and the dialog lines the game plays.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

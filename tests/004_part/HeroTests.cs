@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 7 jobs 5-8 from the game's start: hero opportunities, collectibles, monster combat, the sun
+// From the game's start: hero opportunities, collectibles, monster combat, the sun
 [Collection("Game")]
 public class HeroTests : GameTest
 {
@@ -70,7 +70,7 @@ public class HeroTests : GameTest
         return planet;
     }
 
-    // Job 8: the robot flying into the sun is flung out (M_SunDive); a comet reaching the sun burns up
+    // The robot flying into the sun is flung out (M_SunDive); a comet reaching the sun burns up
     [Fact]
     public void TheSunFlingsTheRobotOutAndBurnsUpComets()
     {
@@ -135,7 +135,7 @@ public class HeroTests : GameTest
         return SaveGameManager.Instance.GetSaveDataInt(stat.ToString());
     }
 
-    // Job 7: the monster reaching the robot starts the conflict; a lost duel boots the robot off, a won one destroys it
+    // The monster reaching the robot starts the conflict; a lost duel boots the robot off, a won one destroys it
     [Fact]
     public void MonsterCombatIsWonOrLostInTheLaserDuel()
     {
@@ -199,7 +199,7 @@ public class HeroTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // Job 6: a stomp on a part locator digs up a new robot part, and CollectionManager shows it
+    // A stomp on a part locator digs up a new robot part, and CollectionManager shows it
     [Fact]
     public void AStompOnAPartLocatorRevealsANewPart()
     {
@@ -274,7 +274,7 @@ public class HeroTests : GameTest
         Assert.Equal(Localization.GetString(opportunity.completedThought.tag), Says());
     }
 
-    // Job 5: the four hero opportunities are set up on a planet, play their intro as the robot enters and end Completed
+    // The four hero opportunities are set up on a planet, play their intro as the robot enters and end Completed
     [Fact]
     public void HeroOpportunitiesPlayTheirIntroAndEndCompleted()
     {

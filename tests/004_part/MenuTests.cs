@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Issue 8 jobs 1-5: the pause menu and the menus under it, and the robot's dialog, run from the game's start on
+// The pause menu and the menus under it, and the robot's dialog, run from the game's start on
 // scripted controller input
 [Collection("Game")]
 public class MenuTests : GameTest

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 7 jobs 1-4: the robot on a planet, from the game's start on scripted controller input
+// The robot on a planet, from the game's start on scripted controller input
 [Collection("Game")]
 public class PlanetTests : GameTest
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 8, jobs 6-10: the tutorial and notes, the scan, photo mode, lasting progress and the music, run from the start
+// The tutorial and notes, the scan, photo mode, lasting progress and the music, run from the start
 [Collection("Game")]
 public class StoryTests : GameTest
 {
