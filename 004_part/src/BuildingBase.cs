@@ -129,8 +129,7 @@ public class BuildingBase : MonoBehaviour
 
         combinedDist += mr.bounds.extents.y * 2;
 
-        BuildingPart part = buildingBase.GetComponent<BuildingPart>();
-        part.floorIndex = 0;
+        buildingBase.GetComponent<BuildingPart>().floorIndex = 0;
 
         for (int i = 0; i < buildingHeight; i++)
         {
@@ -145,8 +144,7 @@ public class BuildingBase : MonoBehaviour
 
             combinedDist += mr1.bounds.extents.y * 2;
 
-            BuildingPart part1 = buildingSeg.GetComponent<BuildingPart>();
-            part1.floorIndex = 1 + i;
+            buildingSeg.GetComponent<BuildingPart>().floorIndex = 1 + i;
         }
 
         //Top:
@@ -161,8 +159,7 @@ public class BuildingBase : MonoBehaviour
 
         combinedDist += mr2.bounds.extents.y * 2;
 
-        BuildingPart part2 = buildingTop.GetComponent<BuildingPart>();
-        part2.floorIndex = buildingHeight;
+        buildingTop.GetComponent<BuildingPart>().floorIndex = buildingHeight;
 
 
 

@@ -13,11 +13,11 @@ public class HO_BoulderPile : HeroOpportunity {
         //position and rotate outside of any enclosures
         PlanetoidSetup p = GetComponentInParent<PlanetoidSetup>();
         Vector3 spawnPoint = p.SpawnPoint();
-        int checkpointCount = 0;
-        while (!p.CheckSpawnPointAvailability(spawnPoint, false, false, false, 2) && checkpointCount < spawnCheckLimit)
+        int spawnChecks = 0;
+        while (!p.CheckSpawnPointAvailability(spawnPoint, false, false, false, 2) && spawnChecks < spawnCheckLimit)
         {
             spawnPoint = p.SpawnPoint();
-            checkpointCount++;
+            spawnChecks++;
         }
 
         if(p.CheckSpawnPointAvailability(spawnPoint, false, false, false, 2))

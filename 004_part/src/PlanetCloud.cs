@@ -43,7 +43,7 @@ public class PlanetCloud : PlanetChildObject {
 		System.Array.Resize(ref blobs, (int)cloudSize);
 		System.Array.Resize(ref blobPos, (int)cloudSize);
 
-		distScale = (float)cloudSize / 8;
+		distScale = cloudSize / 8;
 
 		bounds = GetComponent<Collider>().bounds;
 

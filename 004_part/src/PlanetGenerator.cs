@@ -84,7 +84,7 @@ public class PlanetGenerator : MonoBehaviour {
 		{
 			for (int y = 0; y < tex.height; y++)
 			{
-				float i = Mathf.PerlinNoise((((tex.width / 2) - x) / (float)(tex.width * scale)) + xOrg, (((tex.height / 2) - y) / (float)(tex.height * scale)) + yOrg);
+				float i = Mathf.PerlinNoise((((tex.width / 2) - x) / (tex.width * scale)) + xOrg, (((tex.height / 2) - y) / (tex.height * scale)) + yOrg);
 
 				if (i > 0.5f + fringeTerrainThreshold)
 				{
@@ -141,9 +141,9 @@ public class PlanetGenerator : MonoBehaviour {
 		{
 			for (int y = 0; y < tex.height; y++)
 			{
-				float i = Mathf.PerlinNoise((((tex.width / 2) - x) / (float)(tex.width * scale)) + xOrg, (((tex.height / 2) - y) / (float)(tex.height * scale)) + yOrg);
+				float i = Mathf.PerlinNoise((((tex.width / 2) - x) / (tex.width * scale)) + xOrg, (((tex.height / 2) - y) / (tex.height * scale)) + yOrg);
 
-				float j = Mathf.PerlinNoise((((tex.width / 2) - x) / (float)(tex.width * scale2)) + xOrg, (((tex.height / 2) - y) / (float)(tex.height * scale2)) + yOrg);
+				float j = Mathf.PerlinNoise((((tex.width / 2) - x) / (tex.width * scale2)) + xOrg, (((tex.height / 2) - y) / (tex.height * scale2)) + yOrg);
 
 				float n = 0.5f;
 
@@ -177,9 +177,7 @@ public class PlanetGenerator : MonoBehaviour {
 
 	public Texture2D GetPlanetTexture(int index)
 	{
-		int planetMod = index;
-		Texture2D tex = planetTextures[planetMod];
-		return tex;
+		return planetTextures[index];
 	}
 
 }

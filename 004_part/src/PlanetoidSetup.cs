@@ -59,7 +59,7 @@ public class PlanetoidSetup : MonoBehaviour
 	private bool planetDestroyed;
 	public float cloudHeight;
 	private int moonCount;
-	private int spawnCheckLimit;
+	private int spawnChecks;
 	public int cloudCount;
 	private Vector3 vector3zero = Vector3.zero;
 	private Vector3 vector3one = Vector3.one;
@@ -128,10 +128,10 @@ public class PlanetoidSetup : MonoBehaviour
 		planetTex.name = "PlanetTexture";
 		GetComponent<Renderer>().material.mainTexture = planetTex;
 		yield return StartCoroutine(SetupColours());
-		localTankTop = SpaceshipGenerator.Instance.tankTops[UnityEngine.Random.Range(0, (int)SpaceshipGenerator.Instance.tankTops.Length)];
-		localTankBottom = SpaceshipGenerator.Instance.tankBottoms[UnityEngine.Random.Range(0, (int)SpaceshipGenerator.Instance.tankBottoms.Length)];
-		localTowerMesh = SpaceshipGenerator.Instance.towerMeshes[UnityEngine.Random.Range(0, (int)SpaceshipGenerator.Instance.towerMeshes.Length)];
-		localDroneMesh = SpaceshipGenerator.Instance.droneMeshes[UnityEngine.Random.Range(0, (int)SpaceshipGenerator.Instance.droneMeshes.Length)];
+		localTankTop = SpaceshipGenerator.Instance.tankTops[UnityEngine.Random.Range(0, SpaceshipGenerator.Instance.tankTops.Length)];
+		localTankBottom = SpaceshipGenerator.Instance.tankBottoms[UnityEngine.Random.Range(0, SpaceshipGenerator.Instance.tankBottoms.Length)];
+		localTowerMesh = SpaceshipGenerator.Instance.towerMeshes[UnityEngine.Random.Range(0, SpaceshipGenerator.Instance.towerMeshes.Length)];
+		localDroneMesh = SpaceshipGenerator.Instance.droneMeshes[UnityEngine.Random.Range(0, SpaceshipGenerator.Instance.droneMeshes.Length)];
 		localShipMesh = SpaceshipGenerator.Instance.GeneratedSpaceShip();
 
 		if (planetType.hasTrain)
@@ -348,8 +348,7 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < faunaColours.Length; i++)
 		{
 			float hue = SystemManager.mod(mainHue + UnityEngine.Random.Range(-0.1f, 0.1f), 1f);
-			Color32 newColour = ColorUtil.FromHSV(hue, mainSaturation, mainLightness);
-			faunaColours[i] = newColour;
+			faunaColours[i] = ColorUtil.FromHSV(hue, mainSaturation, mainLightness);
 		}
 		faunaHighlight = ColorUtil.FromHSV(mainHue, mainSaturation + 0.2f, mainLightness + 0.1f);
 		Color32 faunaShadow = shadowColour;
@@ -547,8 +546,7 @@ public class PlanetoidSetup : MonoBehaviour
 			float dist = Vector3.Distance(remShared[s].sharedPosition, vector3zero);
 			if (Mathf.Abs(dist - maxDist) < 0.02f)
 			{
-				Vector3 newPos = remShared[s].sharedPosition * ringSize;
-				remShared[s].sharedPosition = newPos;
+				remShared[s].sharedPosition = remShared[s].sharedPosition * ringSize;
 			}
 			foreach (int i in remShared[s].indexes)
 			{
@@ -787,11 +785,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < towerCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint) && spawnCheckLimit < 100)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint) && spawnChecks < 100)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -821,16 +819,16 @@ public class PlanetoidSetup : MonoBehaviour
 
 	private IEnumerator SpawnSnares()
 	{
-		int towerCount = UnityEngine.Random.Range(planetType.snareMinCount, planetType.snareMaxCount);
+		int snareCount = UnityEngine.Random.Range(planetType.snareMinCount, planetType.snareMaxCount);
 		int spawnChecksThisFrame = 0;
-		for (int i = 0; i < towerCount; i++)
+		for (int i = 0; i < snareCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint) && spawnCheckLimit < 100)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint) && spawnChecks < 100)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -862,11 +860,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < towerCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true, false, false, 0.75f, true) && spawnCheckLimit < 100)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true, false, false, 0.75f, true) && spawnChecks < 100)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -897,11 +895,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < mineCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnCheckLimit < 100)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnChecks < 100)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -925,11 +923,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < cityBubbleCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false) && spawnCheckLimit < 50)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false) && spawnChecks < 50)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 			}
 			MakeCityBubble(spawnPoint);
 		}
@@ -939,11 +937,11 @@ public class PlanetoidSetup : MonoBehaviour
 		{
 			Vector3 spawnPoint = SpawnPoint();
 
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, false, (cityBubbleCount > 0)) && spawnCheckLimit < 200)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, false, (cityBubbleCount > 0)) && spawnChecks < 200)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -980,11 +978,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < count; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1011,11 +1009,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < count; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1027,8 +1025,8 @@ public class PlanetoidSetup : MonoBehaviour
 			{
 				GameObject newPod = Instantiate(PlanetGenerator.Instance.escapePodPrefab);
 				newPod.transform.position = spawnPoint;
-				Vector3 localUp = transform.position - newPod.transform.position;
-				newPod.transform.up = -localUp;
+				Vector3 localDown = transform.position - newPod.transform.position;
+				newPod.transform.up = -localDown;
 				newPod.transform.parent = transform;
 				MeshRenderer[] renders = newPod.GetComponentsInChildren<MeshRenderer>();
 				foreach (MeshRenderer r in renders)
@@ -1046,11 +1044,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < count; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1107,11 +1105,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < partCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnCheckLimit < 200)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnChecks < 200)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1142,11 +1140,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < turretCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false, 2f) && spawnCheckLimit < 200)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false, 2f) && spawnChecks < 200)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1182,11 +1180,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < domeCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false, 2f) && spawnCheckLimit < 200)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, false, false, false, 2f) && spawnChecks < 200)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1217,11 +1215,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < boulderCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1253,11 +1251,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < boatCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!IsPointUnderOpenWater(spawnPoint) && spawnCheckLimit < 50)
+			spawnChecks = 0;
+			while (!IsPointUnderOpenWater(spawnPoint) && spawnChecks < 50)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1319,11 +1317,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < faunaCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true, false, (forestBubbleCount > 0)) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true, false, (forestBubbleCount > 0)) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1364,11 +1362,11 @@ public class PlanetoidSetup : MonoBehaviour
 		for (int i = 0; i < crystalCount; i++)
 		{
 			Vector3 spawnPoint = SpawnPoint();
-			spawnCheckLimit = 0;
-			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnCheckLimit < 30)
+			spawnChecks = 0;
+			while (!CheckSpawnPointAvailability(spawnPoint, true) && spawnChecks < 30)
 			{
 				spawnPoint = SpawnPoint();
-				spawnCheckLimit++;
+				spawnChecks++;
 				spawnChecksThisFrame++;
 				if (spawnChecksThisFrame > spawnChecksPerFrame)
 				{
@@ -1467,8 +1465,7 @@ public class PlanetoidSetup : MonoBehaviour
 		//	distance from center to surface is this objects scale x / 2
 		//	Ocean should be slightly smaller than this.
 		Vector3 refDir = (refPoint - transform.position).normalized;
-		Vector3 retPoint = transform.position + (refDir * (transform.localScale.x / 2f) * 0.965f);
-		return retPoint;
+		return transform.position + (refDir * (transform.localScale.x / 2f) * 0.965f);
 	}
 
 	public bool IsPointUnderOpenWater(Vector3 surfacePoint)

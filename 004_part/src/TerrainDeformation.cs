@@ -209,7 +209,7 @@ public class TerrainDeformation : MonoBehaviour
 
                 if (col.bounds.Contains(sharedPos))
                 {
-                    Vector3 dirFromCenter = (transform.position - sharedPos).normalized;
+                    Vector3 dirToCenter = (transform.position - sharedPos).normalized;
                     float distFromCenter = Vector3.Distance(sharedPos, deformerPos);
 
                     float modifier = 0;
@@ -253,7 +253,7 @@ public class TerrainDeformation : MonoBehaviour
 
                     modifier *= planetScaleModifier;
 
-                    sharedPos -= dirFromCenter * ((deformObject.transform.localScale.x - distFromCenter) / 2 * modifier);
+                    sharedPos -= dirToCenter * ((deformObject.transform.localScale.x - distFromCenter) / 2 * modifier);
                     
                     verticesThisFrame++;
                     if (verticesThisFrame > verticesPerFrame)
@@ -354,19 +354,19 @@ public class TerrainDeformation : MonoBehaviour
         float craterSize = 5f * impactModifier;
 
         Collider[] cols = Physics.OverlapSphere(craterOrigin, craterSize);
-        bool suitableCraterSpot = false;
+        bool craterNearby = false;
         foreach (Collider col in cols)
         {
             if (col.GetComponent<Crater>() != null)
             {
-                suitableCraterSpot = true;
+                craterNearby = true;
                 break;
             }
         }
 
         bool noWater = false;
 
-        if (!suitableCraterSpot)
+        if (!craterNearby)
         {
             MeshFilter mf = GetComponent<MeshFilter>();
             MeshCollider mc = GetComponent<MeshCollider>();
@@ -399,8 +399,8 @@ public class TerrainDeformation : MonoBehaviour
             float craterDist = Vector3.Distance(vertices[i], origin);
             if (craterDist < size)
             {
-                Vector3 fromCraterDir = (origin - vertices[i]).normalized;
-                vertices[i] = vertices[i] - (fromCraterDir * ((size - craterDist) / 2));
+                Vector3 toCraterDir = (origin - vertices[i]).normalized;
+                vertices[i] = vertices[i] - (toCraterDir * ((size - craterDist) / 2));
             }
             vertices[i] = transform.InverseTransformPoint(vertices[i]);
         }
