@@ -381,8 +381,7 @@ public class ConflictManager : MonoBehaviour
 		{
 			baseTimer /= 3f;
 			baseTimer *= newChallenge.Length;
-			var adjustedTimer = Mathf.Lerp(1f, 0.5f, StoryManager.Instance.GetStoryProgress());
-			baseTimer *= adjustedTimer;
+			baseTimer *= Mathf.Lerp(1f, 0.5f, StoryManager.Instance.GetStoryProgress());
 		}
 		challengeTimer = baseTimer;
 		int progress = 0;
@@ -455,20 +454,20 @@ public class ConflictManager : MonoBehaviour
 
 	private void EndChallenge(bool wasSuccess)
 	{
-		Transform hzz;
+		Transform winnerSource;
 		if(wasSuccess)
 		{
-			hzz = WalkControl.Instance.head.transform;
-			AudioManager.Instance.combatStingerSuccess.Play(hzz, -1f, 1f, 0f);
+			winnerSource = WalkControl.Instance.head.transform;
+			AudioManager.Instance.combatStingerSuccess.Play(winnerSource, -1f, 1f, 0f);
 			AudioManager.Instance.combatLazerStartJettomero.Play(WalkControl.Instance.head.transform, -1f, 1f, 0f);
 		}
 		else
 		{
-			hzz = currentEnemy.mouth.transform;
-			AudioManager.Instance.combatStingerFail.Play(hzz, -1f, 1f, 0f);
+			winnerSource = currentEnemy.mouth.transform;
+			AudioManager.Instance.combatStingerFail.Play(winnerSource, -1f, 1f, 0f);
 			AudioManager.Instance.combatLazerStartMonster.Play(currentEnemy.head.transform, -1f, 1f, 0f);
 		}
-		lazerWinBlast.transform.position = hzz.position;
+		lazerWinBlast.transform.position = winnerSource.position;
 		lazerWinBlast.Play();
 		challengePromptParent.GetComponent<Animator>().Play("Hide");
 		timerDisplay.fillAmount = 0f;

@@ -159,7 +159,7 @@ public class Drone : PlanetChildObject
 
 		AudioManager.Instance.PlayDroneLazer(transform.position);
 
-		GameObject drone = (GameObject)Instantiate(lazerPrefab, transform.position, Quaternion.identity);
-        drone.transform.forward = WalkControl.Instance.head.transform.position - transform.position;
+		GameObject lazer = Instantiate(lazerPrefab, transform.position, Quaternion.identity);
+        lazer.transform.forward = WalkControl.Instance.head.transform.position - transform.position;
     }
 }

@@ -42,8 +42,8 @@ public class DroneLazer : MonoBehaviour
                 ParticleManager.Instance.PlayLazerExplosion(transform, true);
 
                 // Stumble
-                Vector3 impactPos = (WalkControl.Instance.hips.transform.position - transform.position).normalized;
-                WalkControl.Instance.TriggerStumble(impactPos, true);
+                Vector3 impactDir = (WalkControl.Instance.hips.transform.position - transform.position).normalized;
+                WalkControl.Instance.TriggerStumble(impactDir, true);
             }
             else
             {

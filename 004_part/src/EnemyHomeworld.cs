@@ -362,11 +362,11 @@ public class EnemyHomeworld : MonoBehaviour
     IEnumerator DestroyAllProps()
     {
         EnemyFactoryProp[] allprops = GetComponentsInChildren<EnemyFactoryProp>();
-        foreach(EnemyFactoryProp factoryPropSRVector3 in allprops)
+        foreach(EnemyFactoryProp factoryProp in allprops)
         {
-            if(!factoryPropSRVector3.IsDestroyed())
+            if(!factoryProp.IsDestroyed())
             {
-                ParticleManager.Instance.PlayLargeBuildingExplosion(factoryPropSRVector3.transform);
+                ParticleManager.Instance.PlayLargeBuildingExplosion(factoryProp.transform);
                 yield return new WaitForSecondsRealtime(0.5f);
             }
         }

@@ -223,9 +223,9 @@ public class Monster : MonoBehaviour {
         if (!configured)
         {
             
-            GameObject head2 = (GameObject)Instantiate(head, head.transform.position, head.transform.rotation);
-            Destroy(head2.GetComponent<CharacterJoint>());
-            Destroy(head2.GetComponent<Rigidbody>());
+            GameObject headModel = Instantiate(head, head.transform.position, head.transform.rotation);
+            Destroy(headModel.GetComponent<CharacterJoint>());
+            Destroy(headModel.GetComponent<Rigidbody>());
 
             foreach (MeshRenderer renderer in head.GetComponentsInChildren<MeshRenderer>())
             {
@@ -244,14 +244,14 @@ public class Monster : MonoBehaviour {
             headRotator.transform.parent = headPivot.transform;
             SystemManager.ZeroOutTransform(headRotator.transform);
 
-            head2.transform.parent = headRotator.transform;
-            SystemManager.ZeroOutTransform(head2.transform);
-            head2.transform.localRotation = Quaternion.Euler(0, 0, 180);
-            head2.AddComponent<BoxCollider>();
+            headModel.transform.parent = headRotator.transform;
+            SystemManager.ZeroOutTransform(headModel.transform);
+            headModel.transform.localRotation = Quaternion.Euler(0, 0, 180);
+            headModel.AddComponent<BoxCollider>();
 
-            mouth = head2.transform.FindChild("Mouth");
+            mouth = headModel.transform.FindChild("Mouth");
             
-            jaw = head2.transform.FindChild("HeadLower");
+            jaw = headModel.transform.FindChild("HeadLower");
             
             if (GetComponentInParent<PlanetoidSetup>())
             {
@@ -276,7 +276,7 @@ public class Monster : MonoBehaviour {
 		bool awayFromPlayer = false;
         if (WalkControl.Instance)
         {
-            Vector3 cameraPos = WalkControl.Instance.head.transform.position;
+            Vector3 playerHeadPos = WalkControl.Instance.head.transform.position;
             if ((jettomeroClone && WalkControl.Instance.landedPlanet == null) || docile)
             {
                 dirToPlayer = feet[0].transform.forward;
@@ -284,11 +284,11 @@ public class Monster : MonoBehaviour {
             else
             {
                 
-                dirToPlayer = (cameraPos - head.transform.position).normalized;
+                dirToPlayer = (playerHeadPos - head.transform.position).normalized;
             }
             if (docile)
             {
-                float distToPlayer = Vector3.Distance(head.transform.position, cameraPos);
+                float distToPlayer = Vector3.Distance(head.transform.position, playerHeadPos);
                 if (distToPlayer < 10)
                 {
                     awayFromPlayer = true;
@@ -639,7 +639,7 @@ public class Monster : MonoBehaviour {
 
             finalMesh.SetActive(false);
 
-            GameObject particles = (GameObject)Instantiate(ParticleManager.Instance.monsterDissolve, head.transform.position, head.transform.rotation);
+            GameObject particles = Instantiate(ParticleManager.Instance.monsterDissolve, head.transform.position, head.transform.rotation);
             ParticleSystem ps = particles.GetComponent<ParticleSystem>();
             ParticleSystem.ShapeModule psSM = ps.shape;
             psSM.meshRenderer = finalMesh.GetComponent<MeshRenderer>();

@@ -41,8 +41,8 @@ public class Moon : MonoBehaviour {
 
 	void FixedUpdate(){
 		if(!hit){
-			Vector3 poop = (parentPlanet.position - transform.position).normalized;
-			r.AddForce(poop * 5);
+			Vector3 toPlanet = (parentPlanet.position - transform.position).normalized;
+			r.AddForce(toPlanet * 5);
 		}
 	}
 

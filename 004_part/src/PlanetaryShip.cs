@@ -47,7 +47,7 @@ public class PlanetaryShip : PlanetChildObject
 		randomSpeedMod = UnityEngine.Random.Range(0.75f, 1.25f);
 	}
 
-	void ShootLazers(Vector3 directionToPlayer)
+	void ShootMissile(Vector3 directionToPlayer)
 	{
 		if (ConflictManager.Instance.conflictActive)
 		{
@@ -59,7 +59,7 @@ public class PlanetaryShip : PlanetChildObject
 			smokeDump.Play();
 
 			directionToPlayer.Normalize();
-			var missile = (GameObject)Instantiate(missilePrefab, transform.position + (transform.up * 1f), Quaternion.LookRotation(directionToPlayer));
+			var missile = Instantiate(missilePrefab, transform.position + (transform.up * 1f), Quaternion.LookRotation(directionToPlayer));
 			missile.GetComponent<MissileRocket>().SetTarget(WalkControl.Instance.head.transform);
 			missile.GetComponent<MissileRocket>().parentShip = transform;
 
@@ -127,11 +127,11 @@ public class PlanetaryShip : PlanetChildObject
 		}
 
 		Vector3 playerPos = player.position;
-		Vector3 planetPos = transform.position;
+		Vector3 shipPos = transform.position;
 
 		if (!isLaunched && WalkControl.Instance.landedPlanet != null)
 		{
-			float dist = Vector3.Distance(playerPos, planetPos);
+			float dist = Vector3.Distance(playerPos, shipPos);
 			if (dist < proxToLaunch)
 			{
 				shotIntervals = Mathf.Lerp(baseShotIntervals, minShotIntervals, planet.GetComponent<PlanetoidSetup>().threatLevelModifier);
@@ -141,9 +141,9 @@ public class PlanetaryShip : PlanetChildObject
 		}
 		else if (readyToEngage)
 		{
-			Vector3 gravDir = (planetPos - planet.position).normalized;
+			Vector3 gravDir = (shipPos - planet.position).normalized;
 
-			directionToPlayer = playerPos - planetPos;
+			directionToPlayer = playerPos - shipPos;
 
 			Quaternion normalRot = Quaternion.LookRotation(directionToPlayer, -gravDir);
 
@@ -151,7 +151,7 @@ public class PlanetaryShip : PlanetChildObject
 
 			//movement
 			Vector3 moveVelocity = vector3zero;
-			float dist = Vector3.Distance(planetPos, playerPos);
+			float dist = Vector3.Distance(shipPos, playerPos);
 
 			if (dist > safeDistance)
 			{
@@ -170,7 +170,7 @@ public class PlanetaryShip : PlanetChildObject
 			shotTimer += deltaTime;
 			if (shotTimer >= shotIntervals)
 			{
-				ShootLazers(directionToPlayer);
+				ShootMissile(directionToPlayer);
 				shotTimer = 0;
 			}
 
@@ -191,7 +191,7 @@ public class PlanetaryShip : PlanetChildObject
 		if (crashed)
 		{
 			//maintain them falling
-			Vector3 fallDir = (planet.position - planetPos).normalized;
+			Vector3 fallDir = (planet.position - shipPos).normalized;
 			r.AddForce(fallDir * 4);
 
 			if (shipSFX != null)

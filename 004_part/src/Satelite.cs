@@ -16,8 +16,8 @@ public class Satelite : MonoBehaviour
     {
         r = GetComponent<Rigidbody>();
 
-        Vector3 parentToChild = -(transform.position - Vector3.zero).normalized;
-        Vector3 newcross = Vector3.Cross(parentToChild, Vector3.up);
+        Vector3 toSun = -(transform.position - Vector3.zero).normalized;
+        Vector3 newcross = Vector3.Cross(toSun, Vector3.up);
         r.AddForce(newcross * 100, ForceMode.Impulse);
 
         sfxLoop = AudioManager.Instance.cometAmbientLoop.Play(transform);

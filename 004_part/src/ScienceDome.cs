@@ -66,9 +66,9 @@ public class ScienceDome : MonoBehaviour
     {
         shell.GetComponent<Renderer>().enabled = false;
 
-        GameObject reactor = Instantiate(WalkControl.Instance.takeoffExplosionPrefab);
-        reactor.transform.position = transform.position;
-        reactor.transform.forward = transform.up;
+        GameObject reactorExplosion = Instantiate(WalkControl.Instance.takeoffExplosionPrefab);
+        reactorExplosion.transform.position = transform.position;
+        reactorExplosion.transform.forward = transform.up;
 
         GetComponentInParent<TerrainDeformation>().FormCrater(transform.position, 1);
 
@@ -77,9 +77,8 @@ public class ScienceDome : MonoBehaviour
 
     void SplitMesh()
     {
-        MeshFilter mesh = shell.GetComponent<MeshFilter>();
         MeshRenderer rend = shell.GetComponent<MeshRenderer>();
-        Mesh m = mesh.mesh;
+        Mesh m = shell.GetComponent<MeshFilter>().mesh;
         Vector3[] verts = m.vertices;
         Vector3[] normals = m.normals;
         Vector2[] uvs = m.uv;
@@ -102,11 +101,11 @@ public class ScienceDome : MonoBehaviour
                     newNormals[n] = normals[index];
                 }
 
-                Mesh mesh2 = new Mesh();
-                mesh2.vertices = newVerts;
-                mesh2.normals = newNormals;
-                mesh2.uv = newUvs;
-                mesh2.triangles = new int[] { 0, 1, 2, 2, 1, 0 };
+                Mesh triangleMesh = new Mesh();
+                triangleMesh.vertices = newVerts;
+                triangleMesh.normals = newNormals;
+                triangleMesh.uv = newUvs;
+                triangleMesh.triangles = new int[] { 0, 1, 2, 2, 1, 0 };
 
                 GameObject go = new GameObject("Triangle " + (i / 3));
                 go.layer = LayerMask.NameToLayer("Shards");
@@ -117,7 +116,7 @@ public class ScienceDome : MonoBehaviour
                 r.material = rend.materials[submesh];
 
                 MeshFilter filter = go.AddComponent<MeshFilter>();
-                filter.mesh = mesh2;
+                filter.mesh = triangleMesh;
 
                 BoxCollider c = go.AddComponent<BoxCollider>();
                 Rigidbody rigii = go.AddComponent<Rigidbody>();
