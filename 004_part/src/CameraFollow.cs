@@ -205,8 +205,7 @@ public class CameraFollow : MonoBehaviour {
 			}
 
 			//override to look at player
-			Quaternion newRot0 = Quaternion.LookRotation(-targetAxis + gravDir*Mathf.Min(1, SteadyCam.Instance.zoomDistance) , gravDir);
-			transform.rotation = newRot0;
+			transform.rotation = Quaternion.LookRotation(-targetAxis + gravDir*Mathf.Min(1, SteadyCam.Instance.zoomDistance) , gravDir);
 
 			//while in conflict we should override our orbiting system, and place the camera at the position of most interest
 			//this may be in the middle of the two "duelers"
@@ -237,8 +236,7 @@ public class CameraFollow : MonoBehaviour {
 
 
 				//a dirMod of -1 if on the non-ai side in order to make the camera shoot behind
-				Quaternion newRot = Quaternion.LookRotation(conflictSideNormal - conflictDir*tilt, conflictDir);
-				transform.rotation = newRot;
+				transform.rotation = Quaternion.LookRotation(conflictSideNormal - conflictDir*tilt, conflictDir);
 			}
 		}
 		else if(!inTransition && !hardCut){

@@ -106,20 +106,14 @@ public class CinemaCamera : MonoBehaviour {
 
 			//#FilterSelection
 			if(player.GetButtonDown("Left")){
-				int localIndex;
-				int tempIndex;
-				currentFilterIndex = tempIndex = currentFilterIndex-1; //shift
-				localIndex = tempIndex;
-				localIndex = SystemManager.mod(localIndex, filters.Length); //normalize
-				ChangeFilter((int)localIndex); //send it
+				currentFilterIndex = currentFilterIndex-1; //shift
+				int localIndex = SystemManager.mod(currentFilterIndex, filters.Length); //normalize
+				ChangeFilter(localIndex); //send it
 			}
 			if(player.GetButtonDown("Right")){
-				int localIndex;
-				int tempIndex;
-				currentFilterIndex = tempIndex = currentFilterIndex+1; //shift
-				localIndex = tempIndex;
-				localIndex = SystemManager.mod(localIndex, filters.Length); //normalize
-				ChangeFilter((int)localIndex); //send it
+				currentFilterIndex = currentFilterIndex+1; //shift
+				int localIndex = SystemManager.mod(currentFilterIndex, filters.Length); //normalize
+				ChangeFilter(localIndex); //send it
 			}
 		}
 			

@@ -213,11 +213,11 @@ public class Decoder : MonoBehaviour
 
                     knobParent.GetChild(currentSet).GetChild(0).localRotation = Quaternion.Euler(0,0,newAngle);
 
-                    int setIndex = (int)((newAngle) / 360 * 26);
-                    setIndex += setBaseOffsets[currentSet];
-                    setIndex = mod(setIndex, 26);
+                    int offset = (int)((newAngle) / 360 * 26);
+                    offset += setBaseOffsets[currentSet];
+                    offset = mod(offset, 26);
 
-                    ModifySet(setIndex);
+                    ModifySet(offset);
                 }
             }
             else
@@ -226,13 +226,13 @@ public class Decoder : MonoBehaviour
 
                 if (Mathf.Abs(kAxis) > 0 && axisResetForKeyboard)
                 {
-                    int setIndex = setOffsets[currentSet];
-                    setIndex += (kAxis > 0)? -1 : 1;
-                    setIndex = mod(setIndex, 26);
+                    int offset = setOffsets[currentSet];
+                    offset += (kAxis > 0)? -1 : 1;
+                    offset = mod(offset, 26);
 
-                    knobParent.GetChild(currentSet).GetChild(0).localRotation = Quaternion.Euler(0,0,360f / 26 * (setIndex + setBaseOffsets[currentSet]));
+                    knobParent.GetChild(currentSet).GetChild(0).localRotation = Quaternion.Euler(0,0,360f / 26 * (offset + setBaseOffsets[currentSet]));
 
-                    ModifySet(setIndex);
+                    ModifySet(offset);
                     axisResetForKeyboard = false;
                 }
                 if (kAxis == 0)

@@ -45,8 +45,6 @@ public class MusicManager : MonoBehaviour {
 			return;
 		}
 
-		AudioClip track = newTrack;
-		
 		//We start music on our own, so if this is the first time out, skip it
 		if(!initialized){
 			initialized = true;
@@ -54,7 +52,7 @@ public class MusicManager : MonoBehaviour {
 		}
 		
 		//our technique here is to just replace the track, hopefully the mixing snapshot will handle the transition
-		planetMusic.clip = track;
+		planetMusic.clip = newTrack;
 		planetMusic.Play();
 
 		StopSpace();
@@ -63,8 +61,7 @@ public class MusicManager : MonoBehaviour {
 	public AudioClip GetNewTrack(){
 		currentTrackIndex++;
 		currentTrackIndex %= musicTracks.Length;
-		AudioClip track = musicClips[currentTrackIndex];
-		return track;
+		return musicClips[currentTrackIndex];
 	}
 
 	//Stops planet and starts space

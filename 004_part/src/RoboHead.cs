@@ -41,7 +41,7 @@ public class RoboHead : MonoBehaviour
 
 
         Quaternion oldQuat = head.localRotation;
-        head.rotation = Quaternion.Euler(GetRandomLookPosition());
+        head.rotation = Quaternion.Euler(GetTargetLookEuler());
 
 
         float pitch = head.localRotation.eulerAngles.x;
@@ -112,7 +112,7 @@ public class RoboHead : MonoBehaviour
 
     }
 
-    Vector3 GetRandomLookPosition()
+    Vector3 GetTargetLookEuler()
     {
         if (lookAtTarget == null)
         {
@@ -121,9 +121,8 @@ public class RoboHead : MonoBehaviour
 
         Vector3 direction = lookAtTarget.position - transform.position;
         Quaternion lookRot = Quaternion.LookRotation(direction, transform.parent.up);
-        Vector3 lookEuler = lookRot.eulerAngles;
 
-        return lookEuler;
+        return lookRot.eulerAngles;
     }
 
     public void LookAtNewTarget(Transform newTarget)

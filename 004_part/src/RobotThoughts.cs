@@ -314,15 +314,12 @@ public class RobotThoughts : MonoBehaviour
             {
                 GetRandomThought(monsterIntros), GetRandomThought(monsterChallenges)
             };
-        System.Action callback = null;
-        TryPlayNarrativeThoughts(thoughts, false, callback, true);
+        TryPlayNarrativeThoughts(thoughts, false, null, true);
     }
 
     public NarrativeThought GetRandomThought(NarrativeThoughtList thoughtList)
     {
-        NarrativeThought newThought = thoughtList.thoughts[Random.Range(0, thoughtList.thoughts.Length)];
-
-        return newThought;
+        return thoughtList.thoughts[Random.Range(0, thoughtList.thoughts.Length)];
     }
 
     public void PlayBuildingDestroyed()

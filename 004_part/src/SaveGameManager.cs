@@ -146,14 +146,12 @@ public class SaveGameManager : MonoBehaviour
 
     public bool GetSaveDataBool(SaveData data)
     {
-        int returnValue = GetSaveDataInt(data.ToString(), 0);
-        return returnValue == 1;
+        return GetSaveDataInt(data.ToString(), 0) == 1;
     }
 
     public int GetSaveDataInt(SaveData data)
     {
-        int returnValue = GetSaveDataInt(data.ToString(), 0);
-        return returnValue;
+        return GetSaveDataInt(data.ToString(), 0);
     }
 
     public void UpdateSaveFile()

@@ -470,8 +470,7 @@ public class SteadyCam : MonoBehaviour
 	{
 		while (Time.timeScale < 0.1f && !CinemaCamera.cinemaMode) 
         {
-            float deltaTime = Time.unscaledDeltaTime;
-			transform.RotateAround (target.position, transform.up, deltaTime * 5.0f);
+			transform.RotateAround (target.position, transform.up, Time.unscaledDeltaTime * 5.0f);
 			yield return null;
 		}
 	}

@@ -45,13 +45,13 @@ public class StoryManager : MonoBehaviour
         {
             Archive archive = archives[i];
 
-            GameObject gameObject = Instantiate(archivePrefab);
-            gameObject.transform.SetParent(archivePrefab.transform.parent);
+            GameObject issueButton = Instantiate(archivePrefab);
+            issueButton.transform.SetParent(archivePrefab.transform.parent);
 
-            gameObject.GetComponent<BackIssueButton>().ConfigureBackIssue(i, archive);
-            gameObject.SetActive(true);
-            gameObject.transform.localScale = Vector3.one;
-            backIssues.Add(gameObject.GetComponent<BackIssueButton>());
+            issueButton.GetComponent<BackIssueButton>().ConfigureBackIssue(i, archive);
+            issueButton.SetActive(true);
+            issueButton.transform.localScale = Vector3.one;
+            backIssues.Add(issueButton.GetComponent<BackIssueButton>());
 
 
 
@@ -75,8 +75,7 @@ public class StoryManager : MonoBehaviour
 
     public float GetStoryProgress()
     {
-        float progress = (float)segmentsCollected / (float)(segmentsPerArchive * archives.Count);
-        return progress;
+        return (float)segmentsCollected / (float)(segmentsPerArchive * archives.Count);
     }
 
     public int GetChaptersUnlocked()
@@ -97,7 +96,7 @@ public class StoryManager : MonoBehaviour
         int progress = 0;
         foreach (Archive archive in archives)
         {
-            if (archive.completion == 1)
+            if (archive.completion == segmentsPerArchive)
             {
                 progress += 1;
             }
@@ -132,16 +131,13 @@ public class StoryManager : MonoBehaviour
 
     public Archive GetEarliestLockedArchive()
     {
-        Archive latestArchive = null;
-
         foreach (Archive archive in archives)
         {
             if (archive.completion == segmentsPerArchive)
             {
                 if (archive.unlocked == false)
                 {
-                    latestArchive = archive;
-                    return latestArchive;
+                    return archive;
                 }
             }
         }
@@ -195,8 +191,7 @@ public class StoryManager : MonoBehaviour
         UpdateArchiveProgress();
         SaveGameManager.Instance.SetSaveDataInt(SaveGameManager.SaveData.StorySegmentsCollected, segmentsCollected);
         SaveGameManager.Instance.UpdateSaveFile();
-        int newStory = segmentsCollected % segmentsPerArchive;
-        return newStory;
+        return segmentsCollected % segmentsPerArchive;
     }
 
     public bool NewChapterAvailable()

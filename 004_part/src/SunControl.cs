@@ -139,8 +139,7 @@ public class SunControl : MonoBehaviour
         while (timer < 1.0f)
         {
             timer += Time.deltaTime / fadeTimer;
-            float newIntensity = Mathf.Lerp(startIntensity, targetIntensity, timer);
-            pointLight.intensity = newIntensity;
+            pointLight.intensity = Mathf.Lerp(startIntensity, targetIntensity, timer);
             yield return null;
         }
     }

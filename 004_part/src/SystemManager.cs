@@ -429,8 +429,8 @@ public class SystemManager : MonoBehaviour {
             var newWormhole = Instantiate(blackholePrefab);
             newWormhole.transform.position = GetOpenPlanetSpawnPoint(distanceFromSun);
             newWormhole.transform.parent = transform;
-            var newWormCount = newWormhole.GetComponent<Wormhole>().ringFx.main;
-            newWormCount.startColor = systemColour;
+            var newWormMain = newWormhole.GetComponent<Wormhole>().ringFx.main;
+            newWormMain.startColor = systemColour;
 
             if(i == 1) {
                 newWormhole.GetComponent<Wormhole>().toEnemySystem = true;
@@ -531,8 +531,7 @@ public class SystemManager : MonoBehaviour {
 			float startIntensity = light.intensity;
 			while(timer < 1.0f) {
 				timer += Time.deltaTime / fadeTimer;
-				float newIntensity = Mathf.Lerp(startIntensity, targetIntensity, timer);
-				light.intensity = newIntensity;
+				light.intensity = Mathf.Lerp(startIntensity, targetIntensity, timer);
 				yield return null;
 			}
     }

@@ -473,8 +473,7 @@ public class WalkControl : MonoBehaviour
     {
         if (p_vector2.x<0)
         {
-            float rotatresult = (360 - Mathf.Atan2 (p_vector2.x,p_vector2.y)*57.29578f*(-1));
-            return rotatresult;
+            return (360 - Mathf.Atan2 (p_vector2.x,p_vector2.y)*57.29578f*(-1));
         }
         else
         {
@@ -955,11 +954,11 @@ public class WalkControl : MonoBehaviour
         if (landedPlanet && !ConflictManager.Instance.conflictActive)
         {
             gravDir = (landedPlanet.transform.position - body.transform.position).normalized;
-            Vector3 hipToCenter = (landedPlanet.transform.position - Vector3.zero).normalized;
-            float camAngle = Vector3.Angle(hipToCenter, gravDir);
+            Vector3 sunToPlanet = (landedPlanet.transform.position - Vector3.zero).normalized;
+            float sunAngle = Vector3.Angle(sunToPlanet, gravDir);
             float alpha = 0;
-            if (camAngle >= 90)
-                alpha = camAngle / 180;
+            if (sunAngle >= 90)
+                alpha = sunAngle / 180;
             autoLight.intensity = Mathf.Lerp(0, 1, alpha);
         }
         else
@@ -1025,7 +1024,7 @@ public class WalkControl : MonoBehaviour
                         launchAudio = AudioManager.Instance.blastOffPrep.Play(feetCenter, -1f, 1f, 0f);
                     }
 
-                    if (launchTimer >= 2)
+                    if (launchTimer >= timeToLaunch)
                     {
                         launchTimer = 0;
 
