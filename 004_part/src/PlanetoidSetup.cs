@@ -324,8 +324,7 @@ public class PlanetoidSetup : MonoBehaviour
 		buildingColours = new Color[8];
 		for (int i = 0; i < buildingColours.Length; i++)
 		{
-			Color32 newColour = ColorUtil.FromHSV(SystemManager.mod(mainHue + 0.5f + UnityEngine.Random.Range(-0.1f, 0.1f), 1f), mainSaturation - 0.1f, mainLightness + UnityEngine.Random.Range(-0.1f, 0.1f));
-			buildingColours[i] = newColour;
+			buildingColours[i] = ColorUtil.FromHSV(SystemManager.mod(mainHue + 0.5f + UnityEngine.Random.Range(-0.1f, 0.1f), 1f), mainSaturation - 0.1f, mainLightness + UnityEngine.Random.Range(-0.1f, 0.1f));
 		}
 		buildingHighlight = ColorUtil.FromHSV(SystemManager.mod(mainHue + 0.5f, 1f), mainSaturation - 0.1f, mainLightness + 0.25f);
 		Color32 buildingShadow = shadowColour;
